@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[System.Serializable]
+public class CSSplashScreenDataObject
+{
+	public string spriteName;
+	public Color backgroundColor;
+}

@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+/// <summary>
+/// Lists the player's friends to challenge, with one instantiated item per friend stacked down the
+/// scroll content.
+/// </summary>
+public class FriendSelectorScreen : FCScrollableRefreshableWindow
+{
+	public FriendSelectorScreenItem _friendSelectorScreenItem;
+	private List<FriendSelectorScreenItem> _friendItemList;
+	public static FriendSelectorScreen instance;
+	protected override void Awake()
+	{
+		base.Awake();
+		FriendSelectorScreen.instance = this;
+		ConsoleLog.instance.AddMessage("opened friend selector screen", false);
+		// The list is built only after the Tango friend list arrives, and that arrival also
+		// triggers a challenge-list refresh.
+		Tango.instance._onFriendsLoaded = (Action)Delegate.Combine(Tango.instance._onFriendsLoaded, new Action(this.FriendsLoaded));
+	}
+	public void ForceUpdate()
+	{
+	}
+	public void FriendsLoaded()
+	{
+		CDServer.instance.ForceChallengeListUpdate();
+		CDServer.instance._onChallengeListUpdated = (Action)Delegate.Combine(CDServer.instance._onChallengeListUpdated, new Action(this.OnDataLoaded));
+	}
+	protected override int GetCustomDataNumItems()
+	{
+		List<TangoFriend> friends = Tango.instance._friends;
+		if (friends == null)
+		{
+			return 0;
+		}
+		return friends.Count;
+	}
+	protected override void GetData(bool forceRefresh)
+	{
+		// Refreshing re-authenticates with Tango instead of fetching the friend list directly.
+		Tango.instance.Authenticate(true);
+	}
+	protected override void UnRegisterGetDataCallbacks()
+	{
+	}
+	protected override void RegisterGetDataCallbacks()
+	{
+	}
+	protected override float LoadCustomData(float contentSize)
+	{
+		List<TangoFriend> friends = Tango.instance._friends;
+		if (friends == null)
+		{
+			return 0f;
+		}
+		this._friendItemList = new List<FriendSelectorScreenItem>(friends.Count);
+		this._numItems = friends.Count;
+		for (int i = 0; i < this._numItems; i++)
+		{
+			FriendSelectorScreenItem friendSelectorScreenItem = UnityEngine.Object.Instantiate(this._friendSelectorScreenItem) as FriendSelectorScreenItem;
+			friendSelectorScreenItem.SetData(friends[i]);
+			friendSelectorScreenItem.transform.parent = this._contentParent;
+			// Each item sits at the running height, which then grows by its background height plus
+			// a 4-unit gap. For example, 60-high backgrounds give positions 0, -64 and -128.
+			friendSelectorScreenItem.transform.localPosition = new Vector3(0f, -contentSize, 0f);
+			friendSelectorScreenItem.transform.localScale = new Vector3(1f, 1f, 1f);
+			contentSize += friendSelectorScreenItem._bg.dimensions.y + 4f;
+			this._friendItemList.Add(friendSelectorScreenItem);
+		}
+		this.SetItemStates();
+		return contentSize;
+	}
+	public void SetItemStates()
+	{
+		if (this._friendItemList == null)
+		{
+			return;
+		}
+		// Every button stays disabled until challenge data has loaded. After that, a friend is
+		// disabled only when a their-turn challenge with them exists.
+		bool flag = false;
+		List<Challenge> list = null;
+		List<Challenge> list2 = null;
+		if (ChallengeScreen.instance != null)
+		{
+			list = ChallengeScreen.instance._cachedListYourTurn;
+			list2 = ChallengeScreen.instance._cachedListTheirTurn;
+			flag = ChallengeScreen.instance._challengeDataLoaded;
+		}
+		foreach (FriendSelectorScreenItem current in this._friendItemList)
+		{
+			if (flag)
+			{
+				current.SetButtonEnabled(true);
+				if (list2 != null)
+				{
+					for (int i = 0; i < list2.Count; i++)
+					{
+						if (list2[i].otherSnId == current._friend.id)
+						{
+							current.SetButtonEnabled(false);
+							break;
+						}
+					}
+				}
+			}
+			else
+			{
+				current.SetButtonEnabled(false);
+			}
+		}
+	}
+	public void ButtonBackClicked()
+	{
+		MainUi.instance.HideWindow(this, false, false, false);
+		MainUi.instance.ShowChallengeIfOpenChallenges();
+		// Leaving the screen stops pending profile picture loads.
+		CDServer.instance.StopLoadingPics();
+	}
+}

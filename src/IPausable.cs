@@ -1,0 +1,7 @@
+/// <summary>
+/// Implementers must accept Pause and UnPause as a matched pair.
+/// </summary>
+public interface IPausable {
+    void Pause();
+    void UnPause();
+}

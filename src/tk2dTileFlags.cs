@@ -1,0 +1,12 @@
+using System;
+
+/// <summary>
+/// Flags sit in high bits 24-26, leaving the low bits free when combined.
+/// </summary>
+[Flags]
+public enum tk2dTileFlags {
+    None  = 0,
+    FlipX = 0x01000000,
+    FlipY = 0x02000000,
+    Rot90 = 0x04000000
+}
