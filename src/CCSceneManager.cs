@@ -68,7 +68,7 @@ public class CCSceneManager
         ConsoleLog.instance.AddMessage("platform resolution setting: " + _platformResolution.ToString());
 
         // Auto picks 1x for heights up to 600 and 2x above that. 4x is only ever set explicitly.
-        if (_platformResolution == PlatformResolutionPlatform.Auto)
+        if (_platformResolution == PlatformResolutionPlatform.AutoDetect)
         {
             if (Screen.height <= 600)
             {

@@ -139,7 +139,7 @@ public class CDCoinSpawnTouchManager : MonoBehaviour, ITouchable3d
 
 		if(MainUi.instance._gameModeCurrent._coinBank.balanceCoinCountIfNoOverdraft(-1) == false)
 		{
-			if(CDGameScene.instance.mode == CDGameScene.GameMode.hook_a_duck)
+			if(CDGameScene.instance.mode == CDGameScene.GameMode.Normal)
 			{
 				MainUi.instance.ShowOutOfCoins();
 			}
@@ -162,7 +162,7 @@ public class CDCoinSpawnTouchManager : MonoBehaviour, ITouchable3d
 
 		//coin chance fetch, then set material;
 		UpgradeSilverCoin sc = (UpgradeSilverCoin)UpgradeSystem.instance._upgrades[UpgradeType.SilverCoinChance].GetUpgradePower();
-		Coin coin = _coinDataManager.Create(Random.value <= sc._percentChanceForSilverCoin ? CoinType.Silver : CoinType.Normal, true);
+		Coin coin = _coinDataManager.Create(Random.value <= sc._percentChanceForSilverCoin ? CoinType.SilverCoin : CoinType.Normal, true);
 
         coin._rb.velocity = Vector3.down * 9;
 		coin._t.position = pos;
@@ -176,7 +176,7 @@ public class CDCoinSpawnTouchManager : MonoBehaviour, ITouchable3d
 		_overlayEnabled = true;
 		_overlayTapHere.SetActive(true);
 
-		if(CDGameScene.instance.mode == CDGameScene.GameMode.hook_a_duck)
+		if(CDGameScene.instance.mode == CDGameScene.GameMode.Normal)
 			CoinDropsUntil.instance.coinDropped();
 		return true;
 	}

@@ -68,7 +68,7 @@ public class CDTutorialPopup : MonoBehaviour {
 		   
 			// The out-of-coins hint takes priority over the drop-count hints. It needs normal game
 			// mode and an empty bank after at least one drop.
-			if(cnt > 0 && (MainUi.instance._gameModeNormal._coinBank.getCoinCount()) <= 0 && (CDGameScene.instance.mode == CDGameScene.GameMode.normal)){
+			if(cnt > 0 && (MainUi.instance._gameModeNormal._coinBank.getCoinCount()) <= 0 && (CDGameScene.instance.mode == CDGameScene.GameMode.Normal)){
                 if (ShowTutorial("You can buy coins, earn them for free, and receive free coins from your Tango friends!", 2))
                     CDServer.instance.UploadUserEvent(new TrackingEvent(TrackingEventCategory.ftue)
                         { sub6 = "out_of_coins" });

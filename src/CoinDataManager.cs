@@ -223,7 +223,7 @@ public class CoinDataManager : MonoBehaviour, IPausable
                 // fetch decimalCoinType = _extraValue - 0.5f; prizeBucket = decimalCoinType%100; variantType = (decimalCoinType-bucketType)/100;
                 int prizeColas = (int)(coinBinary[i]._extraValue - 0.5f) % 100;
                 int variant = (int)((coinBinary[i]._extraValue - 0.5f) / 100);
-                coin = PrizeCollectionManager.instance.Create(prizeColas, variant);
+                coin = PrizeCollectionManager.instance.Create(prizeColas, variant, true, false);
 			}
 			else
 			{
@@ -360,12 +360,12 @@ public class CoinDataManager : MonoBehaviour, IPausable
 		{
             // Streaks longer than the color list reuse its last color.
             Color color = CDGameScene.instance._popupColorListCoinCollect[Math.Min(numCoins, CDGameScene.instance._popupColorListCoinCollect.Length) - 1];
-            CSpritePopups.SpawnTextPopupShootingUp(CDGameScene.instance._extraCoinMessageSpawnPos.position + new Vector3(UnityEngine.Random.Range(-2, 2), 0, 0), "+" + numCoins + (CDGameScene.instance.mode == CDGameScene.GameMode.hook_a_duck ? " Extra Coin" : " Point") + (numCoins > 1 ? "s!" : "!"), color);
+            CSpritePopups.SpawnTextPopupShootingUp(CDGameScene.instance._extraCoinMessageSpawnPos.position + new Vector3(UnityEngine.Random.Range(-2, 2), 0, 0), "+" + numCoins + (CDGameScene.instance.mode == CDGameScene.GameMode.Normal ? " Extra Coin" : " Point") + (numCoins > 1 ? "s!" : "!"), color);
         }
 
-		// In hook_a_duck a streak of 6 or more gives a prize instead of a bonus coin; 4 or more
+		// In normal mode a streak of 6 or more gives a prize instead of a bonus coin; 4 or more
 		// gives a bonus coin.
-		if (numCoins >= COINS_FOR_PRIZE && CDGameScene.instance.mode == CDGameScene.GameMode.hook_a_duck)
+		if (numCoins >= COINS_FOR_PRIZE && CDGameScene.instance.mode == CDGameScene.GameMode.Normal)
 		{
             PrizeCollectionManager.instance.SpawnPrizeItem();
             CSpritePopups.SpawnSpritePopupFromCenter(CSpritePopups.PopupType.PRIZEDROP);
@@ -565,7 +565,7 @@ public class CoinDataManager : MonoBehaviour, IPausable
 		return coin;
 	}
 	
-	public void SlamUpCoins(Coin triggerCoin) //triggered from giant coin when it falls
+	public void SlamUpCoins(Coin triggerCoin = null) //triggered from giant coin when it falls
 	{
 		UpgradeGiantCoin ugc = (UpgradeGiantCoin)UpgradeSystem.instance._upgrades[UpgradeType.GiantCoinValue].GetUpgradePower();
 

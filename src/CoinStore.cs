@@ -118,7 +118,7 @@ public class CoinStore : FCWindowBase
         List<TrackingEvent> events = new List<TrackingEvent> {
             new TrackingEvent( TrackingEventCategory.purchase ) {
                 sub1 = t1,
-                sub2 = (CDGameScene.instance.mode == CDNestScene.Mode.Normal ? TrackingEventSub2.store_nest : TrackingEventSub2.store_event),
+                sub2 = (CDGameScene.instance.mode == CDGameScene.GameMode.Normal ? TrackingEventSub2.store_nest : TrackingEventSub2.store_event),
                 sub4 = pack._iap._productType.ToString(),
                 sub5 = sub5,
                 val = pack._iap._productCount,

@@ -398,9 +398,9 @@ public class DataPersister
     public void SetPlatform()
     {
 #if UNITY_ANDROID
-        _data.platform = (int)Platform.Android;
+        _data.platform = (int)PlatformType.Android;
 #elif UNITY_IPHONE
-		_data.platform = (int)Platform.Ios;
+		_data.platform = (int)PlatformType.iOS;
 #endif
     }
 

@@ -51,7 +51,7 @@ public class FCOutOfGems : FCWindowBase
     {
 		
         TrackingEventSub2 sub2;
-        if(CDGameScene.instance.mode == CDGameScene.GameMode.Main) sub2 = TrackingEventSub2.main_game; else sub2 = TrackingEventSub2.challenge;
+        if(CDGameScene.instance.mode == CDGameScene.GameMode.Normal) sub2 = TrackingEventSub2.main_game; else sub2 = TrackingEventSub2.challenge;
         TrackingEventSub6 sub6;
         if(yesNo) sub6 = TrackingEventSub6.yes; else sub6 = TrackingEventSub6.no;
 

@@ -109,9 +109,9 @@ public class FCPromptShareGoodies : FCWindowBase
 
       } break;
     }
-    DataPersister.instance.SaveData(forceUpload: true);
+    DataPersister.instance.SaveData(forceUploadSave: true);
       
-    Tango.instance.Authenticate(forceSync: true);
+    Tango.instance.Authenticate(true);
     if (Tango.instance._friends != null)
     {
       foreach(var friend in Tango.instance._friends)

@@ -17,7 +17,7 @@ public class FriendSelectorScreen : FCScrollableRefreshableWindow
 		ConsoleLog.instance.AddMessage("opened friend selector screen", false);
 		// The list is built only after the Tango friend list arrives, and that arrival also
 		// triggers a challenge-list refresh.
-		Tango.instance._onFriendsLoaded = (Action)Delegate.Combine(Tango.instance._onFriendsLoaded, new Action(this.FriendsLoaded));
+		Tango.instance._onFriendsLoaded += this.FriendsLoaded;
 	}
 	public void ForceUpdate()
 	{
@@ -25,7 +25,7 @@ public class FriendSelectorScreen : FCScrollableRefreshableWindow
 	public void FriendsLoaded()
 	{
 		CDServer.instance.ForceChallengeListUpdate();
-		CDServer.instance._onChallengeListUpdated = (Action)Delegate.Combine(CDServer.instance._onChallengeListUpdated, new Action(this.OnDataLoaded));
+		CDServer.instance._onChallengeListUpdated += this.OnDataLoaded;
 	}
 	protected override int GetCustomDataNumItems()
 	{

@@ -26,7 +26,7 @@ public class GameModeChallenge : GameModeBase
 		CDGameScene.instance._challengeEnded = false;
 		// This handler is added on every start and removed in StopGameMode, so it is attached once
 		// per round.
-		this._coinBank._onBalanceChangedCallback = (Action<int>)Delegate.Combine(this._coinBank._onBalanceChangedCallback, new Action<int>(this.Handle_coinBank_onBalanceChangedCallback));
+		this._coinBank._onBalanceChangedCallback += this.Handle_coinBank_onBalanceChangedCallback;
 		MainUi.instance._friendScore.SetScoreValue(Challenge._currentChallenge.otherScore);
 	}
 	private void Handle_coinBank_onBalanceChangedCallback(int balance)
@@ -43,7 +43,7 @@ public class GameModeChallenge : GameModeBase
 		base.StopGameMode();
 		if (this._coinBank != null)
 		{
-			this._coinBank._onBalanceChangedCallback = (Action<int>)Delegate.Remove(this._coinBank._onBalanceChangedCallback, new Action<int>(this.Handle_coinBank_onBalanceChangedCallback));
+			this._coinBank._onBalanceChangedCallback -= this.Handle_coinBank_onBalanceChangedCallback;
 		}
 		tk2dTextMesh textCoinsSettlingDown = MainUi.instance._textCoinsSettlingDown;
 		if (textCoinsSettlingDown.gameObject.activeSelf)

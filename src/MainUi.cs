@@ -610,7 +610,7 @@ public class MainUi : MonoBehaviour
     }
   }
   
-  public void ShowChallengeEndScreen(Challenge challenge, bool inChallengeGame)
+  public void ShowChallengeEndScreen(Challenge challenge, bool inChallengeGame = false)
   {
     {
       var window = CCSceneManager.loadUIPrefab("UI/Challenge/end of challenge").GetComponent<FCWindowBase>();

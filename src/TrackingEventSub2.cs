@@ -22,5 +22,7 @@ public enum TrackingEventSub2 {
 	connect = 17,
 	connect_attempt = 18,
 	tango_connect = 19,
-	offerwall = 20
+	offerwall = 20,
+	store_nest = 21,
+	store_event = 22
 }

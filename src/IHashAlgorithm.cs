@@ -1,0 +1,3 @@
+public interface IHashAlgorithm {
+    uint Hash(byte[] data);
+}
