@@ -66,7 +66,7 @@ public class BonusItemsScreen : FCWindowBase
 
     void OnTangoGotFriends()
     {
-        StartCoroutine(SendMsgToAllFriends());
+        CCSceneManager.StartGlobalCoroutine(SendMsgToAllFriends());
     }
 
     IEnumerator SendMsgToAllFriends()

@@ -158,7 +158,7 @@ public class CDLevelUpPopup : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Bonus rule: with fewer than 5 friends every row must be checked; with 5 or more, at least 5.
+	/// Bonus rule: with fewer than 5 friends every friend must be checked; with 5 or more, at least 5.
 	/// Hide(2) runs in all three outcomes, so the popup closes after 2 seconds even when the gem is
 	/// refused.
 	/// </summary>
@@ -169,7 +169,7 @@ public class CDLevelUpPopup : MonoBehaviour {
 			int n = 0;
 			foreach(FriendCheckboxListItem f in _friendItemList)
 			{
-				if(f._isChecked)
+				if(f._isChecked && f._isReal)
 				{
 					n++;
 				}
@@ -260,7 +260,7 @@ public class CDLevelUpPopup : MonoBehaviour {
 	}
 	public void Hide(float delay = 0)
 	{
-		_isShowing = true;
+		_isShowing = false;
 		
 		// Unsubscribing here stops a late friends load from rebuilding the list of a closing
 		// popup.

@@ -111,7 +111,7 @@ public class CDSaveThePrizeSlideout : MonoBehaviour {
 	#region buttons
 
 	/// <summary>
-	/// Same rule as the level-up bonus: with fewer than 5 friends all rows must be checked,
+	/// Same rule as the level-up bonus: with fewer than 5 friends all friends must be checked,
 	/// otherwise at least 5. Unlike the level-up popup, a refused request leaves the slideout open.
 	/// </summary>
 	public void SaveThePrizeClicked()
@@ -121,7 +121,7 @@ public class CDSaveThePrizeSlideout : MonoBehaviour {
 			int n = 0;
 			foreach(FriendCheckboxListItem f in _friendItemList)
 			{
-				if(f._isChecked)
+				if(f._isChecked && f._isReal)
 				{
 					n++;
 				}
@@ -164,7 +164,7 @@ public class CDSaveThePrizeSlideout : MonoBehaviour {
 			_shared = true;
 			foreach(FriendCheckboxListItem f in _friendItemList)
 			{
-				if(f._isChecked)
+				if(f._isChecked && f._isReal)
 				{
 					TangoHelper.askForHelp(f._friend);
 				}

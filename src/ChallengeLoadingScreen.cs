@@ -18,9 +18,7 @@ public class ChallengeLoadingScreen : FCWindowBase
 			anchor.AnchorCamera = MainUi.instance._uiCamera.camera;
 		}
 
-		// The version check result is passed in as success, so the retry branch is not reached
-		// from here.
-		FinishedVersionCheck(true);
+		CDServer.instance.GetLatestVersion(FinishedVersionCheck);
 
         MainUi.instance.StartGameModeChallenge();
 	}

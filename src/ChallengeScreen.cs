@@ -135,7 +135,7 @@ public class ChallengeScreen : FCScrollableRefreshableWindow {
     }
 
     private void GetChallenges() {
-        
+        CDServer.instance.ChallengeGetList();
     }
 
     protected override int GetCustomDataNumItems() {

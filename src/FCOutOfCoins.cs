@@ -52,8 +52,8 @@ public class FCOutOfCoins : FCWindowBase
 
     void ButtonBuyClick()
     {
-        MainUi.instance.ButtonCoinStoreClicked();
         ButtonBackClick();
+        MainUi.instance.ButtonCoinStoreClicked();
     }
 
     public void ButtonGemRefillClick()

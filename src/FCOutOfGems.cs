@@ -22,11 +22,11 @@ public class FCOutOfGems : FCWindowBase
 
     void ButtonBuyClick()
     {
-        MainUi.instance.ButtonGemStoreClicked();
         Tracking(true);
         MainUi.instance.HideWindow(this, false);
         // Checked because a duplicate that hid itself must not clear the real instance.
         if(instance == this) instance = null;
+        MainUi.instance.ButtonGemStoreClicked();
     }
 
     void ButtonBackClick()

@@ -36,8 +36,8 @@ public class GameModeNormal : GameModeBase
 		_xpManager = CDTuningManager._xpManager;
 		_xpManager.AddUi( _experience );
 		
-		// The regen rate is read once here, and the callback refreshes it whenever the upgrade
-		// changes.
+		// The regen rate is read here and on each restore (a restored level calls no callback),
+		// and the callback refreshes it whenever the upgrade changes.
 		_coinUpgradeRegenRate = UpgradeSystem.instance._upgrades[ UpgradeType.CoinRegenRate ];
 		_coinUpgradeRegenRate.AddOnUpgradedCallback( OnRegenRateUpgradedCallback );
 		OnRegenRateUpgradedCallback( _coinUpgradeRegenRate );
@@ -74,6 +74,7 @@ public class GameModeNormal : GameModeBase
 	{
 		_coinBank.ResetBank();
 		_coinBank.balanceCoinCountUntilBottom( data.numCoinsModeNormal );
+		OnRegenRateUpgradedCallback( _coinUpgradeRegenRate );
 			
 		// Experience is rebuilt while the level-up popup is unlinked, so restoring a saved level
 		// does not show a level-up.

@@ -159,6 +159,7 @@ public class MainUi : MonoBehaviour
 
   public void AlertButtonClicked(string buttonText)
   {
+    _alertShowing = false;
     if (buttonText == "Quit")
     {
       Application.Quit();
@@ -1001,10 +1002,6 @@ public class MainUi : MonoBehaviour
   {
     if (immediate || !_windowInTransition || forceClose)
     {
-      // The flag is set before the early return below. A rejected hide therefore leaves the UI
-      // marked as in transition.
-      _windowInTransition = true;
-
       if (!overrideActiveFlag || immediate) //ignore if overrideActiveFlag is true
       {
         if (!_activeWindows.Contains(window))
@@ -1013,6 +1010,7 @@ public class MainUi : MonoBehaviour
           return;
         }
       }
+      _windowInTransition = true;
       
       _activeWindows.Remove(window);
       // Pop removes whatever is on top of the stack, not necessarily the window passed in.

@@ -70,6 +70,7 @@ public class Tango : MonoBehaviour {
 	private void GetLaunchOptionsScript()
 	{
 		// Only a launch option containing "freeGift" grants the gift.
+		_launchOptions = TangoSDK.SessionFactory.getSession().LaunchOptions;
 		if ((!String.IsNullOrEmpty(_launchOptions)) && (_launchOptions.Contains("freeGift"))) {
 			StartCoroutine( ReceiveGiftCor(string.Empty) );
 		}
@@ -228,6 +229,8 @@ public class Tango : MonoBehaviour {
 		// below check the real state.
 		_authenticated = TangoSDK.SessionFactory.getSession().isAuthenticated();
 		ConsoleLog.instance.AddMessage( _authenticated ? "Authenticated" : "Need To Authenticate", false );
+		if( _onAuthenticated != null )
+			_onAuthenticated();
 	
 		ClaimTangoLoginReward ();
 		_onMyProfileLoaded += MyTangoProfileLoaded;

@@ -20,7 +20,8 @@ namespace UnityEngine
 		public byte[] data => Encoding.UTF8.GetBytes(m_Data.ToString());
 	}
 
-	// The request starts at construction; text, bytes, error and texture wait for it to complete (10 s timeout).
+	// The request runs at construction (10 s timeout) while the game's thread waits, so a backend in the same process
+	// never runs beside the game's code (they share the hash builders).
 	public class WWW
 	{
 		static readonly HttpClient s_Client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
@@ -35,6 +36,7 @@ namespace UnityEngine
 			this.url = url;
 			byte[] body = form?.data;
 			m_Task = Task.Run(() => Fetch(url, body));
+			m_Task.Wait();
 		}
 
 		public string url { get; }

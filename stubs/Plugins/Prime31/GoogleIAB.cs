@@ -6,17 +6,17 @@ using UnityEngine;
 public class GoogleIAB
 {
 	static readonly List<GooglePurchase> owned = new List<GooglePurchase>();
-	static readonly List<string> approved = new List<string>();
+	static readonly List<(string sku, string orderId)> approved = new List<(string, string)>();
 
 	static GoogleIAB()
 	{
 		EngineHost.Resetting += () => { owned.Clear(); approved.Clear(); };
 	}
 
-	// Test hook (the stand-in's own API): the next purchaseProduct of this sku is paid.
-	public static void ApproveNextPurchase(string sku)
+	// Test hook (the stand-in's own API): the next purchaseProduct of this sku is paid (with orderId if given: a replayed receipt).
+	public static void ApproveNextPurchase(string sku, string orderId = null)
 	{
-		approved.Add(sku);
+		approved.Add((sku, orderId));
 	}
 
 	public static void enableLogging(bool shouldEnable)
@@ -44,10 +44,12 @@ public class GoogleIAB
 	{
 		if (owned.Exists(p => p.productId == sku)) {
 			GoogleIABManager.purchaseFailed("Unable to buy item (response: 7:Item Already Owned)");
-		} else if (approved.Remove(sku)) {
+		} else if (approved.Exists(a => a.sku == sku)) {
+			(string, string orderId) approval = approved.Find(a => a.sku == sku);
+			approved.Remove(approval);
 			string id = Guid.NewGuid().ToString("N");
 			GooglePurchase purchase = new GooglePurchase {
-				productId = sku, orderId = "GPA." + id.Substring(0, 16), purchaseToken = id,
+				productId = sku, orderId = approval.orderId ?? "GPA." + id.Substring(0, 16), purchaseToken = id,
 				developerPayload = developerPayload, purchaseState = GooglePurchase.GooglePurchaseState.Purchased
 			};
 			owned.Add(purchase);

@@ -38,6 +38,7 @@ namespace TangoSDK
 
 		string objectName;
 		JObject account;
+		ErrorCode error = ErrorCode.PACKAGE_NOT_INSTALLED;
 		int requestId;
 
 		public bool init(string appName, string appKey, string callbackObjectName)
@@ -67,9 +68,12 @@ namespace TangoSDK
 				string path = Environment.GetEnvironmentVariable("TANGO_ACCOUNT_FILE");
 				if (string.IsNullOrEmpty(path))
 					path = Path.Combine(Path.GetDirectoryName(typeof(Session).Assembly.Location), "sample-account.json");
-				if (!File.Exists(path))
+				JObject a = File.Exists(path) ? JObject.Parse(File.ReadAllText(path)) : null;
+				// An account file may instead name the error that the sign-in answers with ("Error": 2).
+				error = (ErrorCode)(int)(a?["Error"] ?? 1);
+				if (a == null || a["Error"] != null)
 					return null;
-				account = JObject.Parse(File.ReadAllText(path));
+				account = a;
 				return new JObject();
 			});
 		}
@@ -94,7 +98,7 @@ namespace TangoSDK
 			});
 		}
 
-		// The result is made on the later frame; null stands for "no signed-in account".
+		// The result is made on the later frame; null stands for "no signed-in account" (or the sign-in's error).
 		void Answer(string callbackMethod, Func<JObject> result)
 		{
 			string id = (++requestId).ToString();
@@ -102,8 +106,8 @@ namespace TangoSDK
 				JObject r = result();
 				JObject answer = new JObject(
 					new JProperty("requestId", id),
-					new JProperty("errorCode", ((int)(r == null ? ErrorCode.PACKAGE_NOT_INSTALLED : ErrorCode.SUCCESS)).ToString()),
-					new JProperty("errorText", r == null ? "No Tango account on this device." : ""),
+					new JProperty("errorCode", ((int)(r == null ? error : ErrorCode.SUCCESS)).ToString()),
+					new JProperty("errorText", r == null ? (error == ErrorCode.PACKAGE_NOT_INSTALLED ? "No Tango account on this device." : "Tango error " + (int)error) : ""),
 					new JProperty("result", r));
 				GameObject target = objectName == null ? null : GameObject.Find(objectName);
 				if (target == null)

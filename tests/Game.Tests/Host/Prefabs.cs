@@ -21,7 +21,7 @@ static class Prefabs
 		("UI/Prompts/PopupSendGoodies", typeof(FCPromptShareGoodies)),
 		("UI/Challenge/challenge loading screen", typeof(ChallengeLoadingScreen)),
 		("UI/Challenge/end of challenge", typeof(ChallengeEndScreen)),
-		("UI/Auxilliary/earned gems", typeof(FCPopupWindow)),
+		("UI/Auxilliary/earned gems", typeof(FCEarnedGemsFromVideo)),
 		("UI/Auxilliary/watch video to earn", typeof(FCEarnedGemsFromVideo)),
 		("UI/Options/Options window", typeof(FCOptionsWindow)),
 		("UI/genericWindow", typeof(FCPopupWindow)),
