@@ -22,9 +22,6 @@ public class BoardTests : GameTest
 		Collector(collector).SendMessage("OnTriggerEnter", coin._colliders[0]);
 	}
 
-	// Without a messenger account the player stays unconnected (no connect bonus, a bank of at most 25 regenerates).
-	void Unconnected() => Environment.SetEnvironmentVariable("TANGO_ACCOUNT_FILE", System.IO.Path.Combine(DataDir, "none.json"));
-
 	static Coin OnBoard(CoinType type) => Coins._gameCoins.First(c => c._type == type && !c._collected);
 
 	// A finger on the touch area at (x, z), then frames until the next drop may come.
@@ -115,7 +112,7 @@ public class BoardTests : GameTest
 	[Fact]
 	public void ADropIsRefusedWithoutDelayDropsOrCoins()
 	{
-		Unconnected();
+		NoMessengerAccount();
 		Boot();
 		int board = Coins._gameCoins.Count;
 		Touch(new Vector3(0f, 0.1f, -9f));
@@ -397,15 +394,13 @@ public class BoardTests : GameTest
 
 	// ---- 6. regenerating coins ----
 
-	PersistedData LastSave() => ReadSave<PersistedData>("Save_" + ReadSave<PersistedDataLog>("Save_Log").fileId);
-
 	// While playing, a coin comes every 120 s while the bank is below 25 (35 when connected), and is saved at once.
 	[Theory]
 	[InlineData(false, 25)]
 	[InlineData(true, 35)]
 	public void CoinsRegenerateWhilePlaying(bool connected, int max)
 	{
-		if (!connected) Unconnected();
+		if (!connected) NoMessengerAccount();
 		Boot();
 		RunSeconds(1.5f);
 		Assert.Equal(connected, Tango.instance._authenticated);
@@ -413,7 +408,7 @@ public class BoardTests : GameTest
 		Bank.balanceCoinCountUntilBottom(max - 2);
 		RunSeconds(120f);
 		Assert.Equal(max - 1, Bank.getCoinCount());
-		Assert.Equal(max - 1, LastSave().numCoinsModeNormal);
+		Assert.Equal(max - 1, NewestSave().numCoinsModeNormal);
 		RunSeconds(240f);
 		Assert.Equal(max, Bank.getCoinCount());
 		Assert.Empty(Exceptions);
@@ -423,7 +418,7 @@ public class BoardTests : GameTest
 	[Fact]
 	public void TheRegenRateUpgradeHoldsAfterARestart()
 	{
-		Unconnected();
+		NoMessengerAccount();
 		Boot();
 		UpgradeSystem.instance.DoUpgradeForType(UpgradeType.CoinRegenRate);
 		EngineHost.ApplicationPause(true);
@@ -439,7 +434,7 @@ public class BoardTests : GameTest
 	[Fact]
 	public void CoinsEarnedWhileAwayArePaid()
 	{
-		Unconnected();
+		NoMessengerAccount();
 		Boot();
 		Bank.balanceCoinCountUntilBottom(-5);
 		EngineHost.ApplicationPause(true);
@@ -470,7 +465,7 @@ public class BoardTests : GameTest
 	[InlineData(500, 25, 0, 0)]
 	public void OfflineRegenArithmetic(int secondsAway, int bank, int coins, int secondsUntilRefill)
 	{
-		Unconnected();
+		NoMessengerAccount();
 		Boot();
 		Bank.ResetBank();
 		Bank.balanceCoinCountUntilBottom(bank);

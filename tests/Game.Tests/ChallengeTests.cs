@@ -35,11 +35,9 @@ public class ChallengeTests : GameTest
 		if (Directory.Exists(dir)) return dir;
 		Directory.CreateDirectory(dir);
 		bool a = who == "a";
-		File.WriteAllText(Path.Combine(dir, "account.json"), "{\"Profile\":" + Profile(a ? "idA" : "idB", a ? "Ann" : "Bob") + ",\"Friends\":[" + Profile(a ? "idB" : "idA", a ? "Bob" : "Ann") + "]}");
+		Account(Person(a ? "idA" : "idB", a ? "Ann" : "Bob", "ANDROID"), new[] { Person(a ? "idB" : "idA", a ? "Bob" : "Ann", "ANDROID") }, dir);
 		return dir;
 	}
-
-	static string Profile(string id, string name) => "{\"AccountId\":\"" + id + "\",\"FirstName\":\"" + name + "\",\"LastName\":\"Lee\",\"AppInstalled\":true,\"ProfilePhotoSource\":\"DEFAULT\",\"SupportedPlatforms\":[\"ANDROID\"]}";
 
 	// The player's app starts (the one before quits) and signs in by itself; the list arrives once the profile is known.
 	void Play(string who, bool listArrives = true)

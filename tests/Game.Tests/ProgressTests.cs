@@ -51,14 +51,7 @@ public class ProgressTests : GameTest
 	}
 
 	// The messenger account the stand-in signs in with: n friends on Android.
-	void Friends(int n)
-	{
-		string Person(string id) => "{\"AccountId\":\"" + id + "\",\"FirstName\":\"" + id + "\",\"LastName\":\"\",\"AppInstalled\":true,"
-			+ "\"ProfilePhotoSource\":\"DEFAULT\",\"ProfilePhotoUrl\":\"\",\"SupportedPlatforms\":[\"ANDROID\"]}";
-		string path = Path.Combine(DataDir, "account.json");
-		File.WriteAllText(path, "{\"Profile\":" + Person("me") + ",\"Friends\":[" + string.Join(",", Enumerable.Range(1, n).Select(i => Person("f" + i))) + "]}");
-		Environment.SetEnvironmentVariable("TANGO_ACCOUNT_FILE", path);
-	}
+	void Friends(int n) => Account(Person("me", "me", "ANDROID"), Enumerable.Range(1, n).Select(i => Person("f" + i, "f" + i, "ANDROID")));
 
 	// The engine tells the bank's collector that the coin entered it.
 	static void Catch(Coin coin) => GameObject.Find("bank collector").SendMessage("OnTriggerEnter", coin._colliders[0]);
@@ -73,11 +66,7 @@ public class ProgressTests : GameTest
 	}
 
 	// The tracking events the backend stand-in received (their json).
-	List<JsonNode> Tracked()
-	{
-		string p = Path.Combine(DataDir, "server", "events.jsonl");
-		return File.Exists(p) ? File.ReadAllLines(p).Select(l => JsonNode.Parse(l)["json"]).ToList() : new List<JsonNode>();
-	}
+	List<JsonNode> Tracked() => Posts("events").Select(e => e["json"]).ToList();
 
 	bool WasTracked(string cat, string sub6, string sub2 = null) => EngineHost.RunUntil(() =>
 		Tracked().Any(e => (string)e["cat"] == cat && (string)e["sub6"] == sub6 && (sub2 == null || (string)e["sub2"] == sub2)), 10f);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -20,16 +19,7 @@ public class ReportingTests : GameTest
 		base.Dispose();
 	}
 
-	// What the backend stand-in stored under name ("events", "users", "logs"): one post a line, decoded.
-	List<JsonNode> Posts(string name)
-	{
-		string p = Path.Combine(DataDir, "server", name + ".jsonl");
-		return File.Exists(p) ? File.ReadAllLines(p).Select(l => JsonNode.Parse(l)).ToList() : new List<JsonNode>();
-	}
-
 	List<JsonNode> Events(string sub6) => Posts("events").Where(e => ((string)e["json"]["sub6"] ?? "").StartsWith(sub6)).ToList();
-
-	JsonNode[] QueueFile() => JsonNode.Parse(File.ReadAllText(Path.Combine(DataDir, "trackingEvent.vir"))).AsArray().ToArray();
 
 	static TrackingEvent Play(int val) => new TrackingEvent(TrackingEventCategory.play) { sub6 = "job", val = val };
 
@@ -68,7 +58,7 @@ public class ReportingTests : GameTest
 		CDServer.instance.UploadUserEvent(Play(1));
 		RunSeconds(1f);
 		EngineHost.ApplicationPause(true);
-		Assert.Contains(QueueFile(), e => (string)e["sub6"] == "job");
+		Assert.Contains(QueuedTrackingEvents(), e => (string)e["sub6"] == "job");
 
 		StartServer();
 		Restart();
@@ -76,7 +66,7 @@ public class ReportingTests : GameTest
 		RunSeconds(2f);
 		Assert.Equal(new[] { 1.0, 2.0 }, Events("job").Select(e => (double)e["json"]["val"]));
 		EngineHost.ApplicationPause(true);
-		Assert.Empty(QueueFile());
+		Assert.Empty(QueuedTrackingEvents());
 	}
 
 	// The queue holds at most 500 events: later ones are dropped.
@@ -87,7 +77,7 @@ public class ReportingTests : GameTest
 		for (int i = 0; i < 600; i++)
 			CDServer.instance.UploadUserEvent(Play(i));
 		EngineHost.ApplicationPause(true);
-		JsonNode[] saved = QueueFile();
+		JsonNode[] saved = QueuedTrackingEvents();
 		Assert.Equal(500, saved.Length);
 		Assert.DoesNotContain(saved, e => (double)e["val"] == 599);
 	}
@@ -97,7 +87,7 @@ public class ReportingTests : GameTest
 	[Fact]
 	public void UserDataIsSentOnceAndRetriedAfterAFailure()
 	{
-		Environment.SetEnvironmentVariable("TANGO_ACCOUNT_FILE", Path.Combine(DataDir, "no-messenger.json"));
+		NoMessengerAccount();
 		Boot();
 		StartServer();
 		RunSeconds(50f);

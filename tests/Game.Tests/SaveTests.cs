@@ -222,8 +222,7 @@ public class SaveTests : GameTest
 		Boot();
 		EngineHost.ApplicationQuit();
 
-		PersistedDataLog log = ReadSave<PersistedDataLog>("Save_Log");
-		PersistedData newest = ReadSave<PersistedData>("Save_" + log.fileId);
+		PersistedData newest = NewestSave();
 		Assert.Equal(2, newest.numSessions);
 		Assert.True(newest.ValidateMessage());
 	}

@@ -1,7 +1,6 @@
 // Connecting to the messenger (profile, friends, login reward), the messages to friends and the friend screens (issue 12).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
@@ -21,26 +20,11 @@ public class TangoTests : GameTest
 	static List<SentMessage> Sent => Session.SentMessages;
 	static string[] Names => T._friends.Select(f => f.name).ToArray();
 	static GameObject Find(string window) => GameObject.Find(window + "(Clone)");
-	PersistedData LastSave() => ReadSave<PersistedData>("Save_" + ReadSave<PersistedDataLog>("Save_Log").fileId);
 	static string Notice => Find("PopupNotification")?.GetComponent<FCNotification>()._caption.text;
 
 	// The messenger's account on this device: the player "me" and friends "Name:PLATFORM,..." with the ids "f-Name".
-	void Account(params string[] friends) => Account(new JObject(
-		new JProperty("Profile", Person("me", "Sam", "ANDROID")),
-		new JProperty("Friends", new JArray(friends.Select(f => Person("f-" + f.Split(':')[0], f.Split(':')[0], f.Split(':')[1].Split(',')))))));
-
-	void Account(JObject account)
-	{
-		string path = Path.Combine(DataDir, "account.json");
-		File.WriteAllText(path, account.ToString());
-		Environment.SetEnvironmentVariable("TANGO_ACCOUNT_FILE", path);
-	}
-
-	static JObject Person(string id, string name, params string[] platforms) => new JObject(new JProperty("AccountId", id), new JProperty("FirstName", name),
-		new JProperty("LastName", "Lee"), new JProperty("AppInstalled", true), new JProperty("ProfilePhotoSource", "DEFAULT"),
-		new JProperty("ProfilePhotoUrl", ""), new JProperty("SupportedPlatforms", new JArray(platforms)));
-
-	void NoAccount() => Environment.SetEnvironmentVariable("TANGO_ACCOUNT_FILE", Path.Combine(DataDir, "none.json"));
+	void Account(params string[] friends) =>
+		Account(Person("me", "Sam", "ANDROID"), friends.Select(f => Person("f-" + f.Split(':')[0], f.Split(':')[0], f.Split(':')[1].Split(','))));
 
 	// Booted with the account: the silent sign-in a second after the start brings the profile and the friends.
 	void SignedIn(params string[] friends)
@@ -75,7 +59,7 @@ public class TangoTests : GameTest
 	[InlineData("slideout")]
 	public void EachScreenSignsInAndFollowsUp(string screen)
 	{
-		NoAccount();
+		NoMessengerAccount();
 		StartServer();
 		Boot();
 		RunSeconds(2f);
@@ -119,7 +103,7 @@ public class TangoTests : GameTest
 		Assert.Equal("me", DataPersister.instance._TangoUserId);
 		Assert.Equal(new[] { "Alice", "Bob" }, Names);
 		Assert.Equal((gems + 10, coins + 10), (CDCoinBank.gems.getCoinCount(), Bank.getCoinCount()));
-		PersistedData saved = LastSave();
+		PersistedData saved = NewestSave();
 		Assert.True(saved.loginRewardClaimed && saved.connectedToTango);
 		Assert.Contains("ChallengeGetList has been called", Log);
 		Assert.Empty(Exceptions);
@@ -239,7 +223,7 @@ public class TangoTests : GameTest
 	[InlineData(true)]
 	public void SendsAreRefusedWithoutSignInOrProfile(bool signedIn)
 	{
-		if (signedIn) Account(Friends); else NoAccount();
+		if (signedIn) Account(Friends); else NoMessengerAccount();
 		Boot();
 		if (signedIn)
 		{
@@ -260,7 +244,7 @@ public class TangoTests : GameTest
 	[Fact]
 	public void AFreeGiftLaunchGivesFiveCoinsOnceADay()
 	{
-		NoAccount();
+		NoMessengerAccount();
 		SessionFactory.getSession().LaunchOptions = "coinfarmdozer://freeGift?id=" + HelperMethods.Base64Encode("coins");
 		Boot();
 		int coins = Bank.getCoinCount();
@@ -358,7 +342,7 @@ public class TangoTests : GameTest
 		Assert.All(Sent, m => Assert.StartsWith("coinfarmdozer://playWithMe", m.Actions[Platform.ANDROID_USER].url));
 		Assert.Equal(2, Bank.getCoinCount());
 		Assert.False(MainUi.instance.WindowsOpen());
-		Assert.InRange((DateTime.Now - LastSave().timeOfLastCoinRequest).TotalMinutes, 0, 1);
+		Assert.InRange((DateTime.Now - NewestSave().timeOfLastCoinRequest).TotalMinutes, 0, 1);
 		Assert.Empty(Exceptions);
 	}
 

@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -14,21 +12,13 @@ public class UiTests : GameTest
 
 	static T Open<T>() where T : Component => GameObject.Find("UI_Root").GetComponentsInChildren<T>(true).LastOrDefault();
 
-	// The tracking events the game keeps in its queue file (written when the app pauses or quits).
-	JsonNode[] Tracked() => JsonNode.Parse(File.ReadAllText(Path.Combine(DataDir, "trackingEvent.vir"))).AsArray().ToArray();
-
 	static void Back(float seconds = 1f)
 	{
 		EngineHost.KeyUp(KeyCode.Escape);
 		RunSeconds(seconds);
 	}
 
-	// The messenger signs in with no account (signed out) until the account file is set back to the sample.
-	void SignedOut() => Environment.SetEnvironmentVariable("TANGO_ACCOUNT_FILE", Path.Combine(DataDir, "none.json"));
-
 	static AudioSource Music => AudioPlayer.instance.GetComponents<AudioSource>().Last();
-
-	PersistedData Saved() => ReadSave<PersistedData>("Save_" + ReadSave<PersistedDataLog>("Save_Log").fileId);
 
 	// The first window pauses the game, stops coin touches and spawning and fades the backdrop to 62%; it grows from
 	// its button to the centre and shrinks back into it on the back key; a shared window is only deactivated; the
@@ -128,7 +118,7 @@ public class UiTests : GameTest
 	[Fact]
 	public void NoticesAndPromptsShowAndClose()
 	{
-		SignedOut();
+		NoMessengerAccount();
 		Boot();
 		FCNotification.ShowNotification("Hello", 2f);
 		RunSeconds(1f);
@@ -190,7 +180,7 @@ public class UiTests : GameTest
 	[Fact]
 	public void OptionsSwitchMusicAndSoundAndKeepThem()
 	{
-		SignedOut();
+		NoMessengerAccount();
 		Boot();
 		Ui.ButtonOptionsClicked();
 		RunSeconds(1f);
@@ -216,8 +206,8 @@ public class UiTests : GameTest
 		Assert.True(FCOptionsWindow.instance == null && o == null);
 
 		EngineHost.ApplicationPause(true);
-		Assert.Contains(Tracked(), e => (string)e["sub2"] == "music" && (string)e["sub6"] == "off");
-		Assert.Contains(Tracked(), e => (string)e["sub2"] == "sound" && (string)e["sub6"] == "off");
+		Assert.Contains(QueuedTrackingEvents(), e => (string)e["sub2"] == "music" && (string)e["sub6"] == "off");
+		Assert.Contains(QueuedTrackingEvents(), e => (string)e["sub2"] == "sound" && (string)e["sub6"] == "off");
 		Restart();
 		Assert.False(DataPersister.instance._data.music || DataPersister.instance._data.sounds);
 		Assert.False(Music.isPlaying);
@@ -230,7 +220,7 @@ public class UiTests : GameTest
 	[Fact]
 	public void VideoPromptAndShownVideosPayTwoThenFiveGems()
 	{
-		SignedOut();
+		NoMessengerAccount();
 		Boot();
 		int gems = CDCoinBank.gems.getCoinCount();
 		Ui.ButtonWatchVideoForGemsClicked();
@@ -250,7 +240,7 @@ public class UiTests : GameTest
 			gems += pay;
 			Assert.Equal(pay.ToString(), FCEarnedGemsFromVideo.instance._earnedAmount.text);
 			Assert.Equal(gems, CDCoinBank.gems.getCoinCount());
-			Assert.Equal(gems, Saved().numGems);
+			Assert.Equal(gems, NewestSave().numGems);
 			Assert.True(Music.isPlaying);
 			Back();
 		}
@@ -289,7 +279,7 @@ public class UiTests : GameTest
 		coin._rb.angularVelocity = new Vector3(4f, 5f, 6f);
 		CDCoinBank.gems.balanceCoinCountIfNoOverdraft(1);
 		EngineHost.ApplicationPause(true);
-		Assert.Equal(CDCoinBank.gems.getCoinCount(), Saved().numGems);
+		Assert.Equal(CDCoinBank.gems.getCoinCount(), NewestSave().numGems);
 		Assert.Equal(Vector3.zero, coin._rb.velocity);
 		Assert.Equal(Vector3.zero, coin._rb.angularVelocity);
 		Assert.True(coin._rb.isKinematic);
@@ -306,8 +296,8 @@ public class UiTests : GameTest
 		Assert.True(PauseManager.m_instance.m_paused);
 		int sessions = DataPersister.instance._data.numSessions;
 		EngineHost.ApplicationQuit();
-		Assert.Equal(sessions + 1, Saved().numSessions);
-		Assert.Contains(Tracked(), e => (string)e["sub1"] == "session_complete" && (double)e["cnt"] == 1);
+		Assert.Equal(sessions + 1, NewestSave().numSessions);
+		Assert.Contains(QueuedTrackingEvents(), e => (string)e["sub1"] == "session_complete" && (double)e["cnt"] == 1);
 		Assert.Empty(Exceptions);
 	}
 
@@ -322,7 +312,7 @@ public class UiTests : GameTest
 		EngineHost.ApplicationPause(true);
 		typeof(CDGameScene).GetField("_pausedTime", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(CDGameScene.instance, DateTime.Now.AddMinutes(-minutes));
 		EngineHost.ApplicationPause(false);
-		Assert.Equal(sessions + ended, Saved().numSessions);
+		Assert.Equal(sessions + ended, NewestSave().numSessions);
 	}
 
 	// Text popups grow from the centre and go; a sprite popup shows its type's sprite half a second after the one

@@ -7,6 +7,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.Json.Nodes;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 public abstract class GameTest : IDisposable
@@ -128,11 +130,43 @@ public abstract class GameTest : IDisposable
 		return Server;
 	}
 
+	// What the backend stand-in stored under name ("events", "users", "logs"): one post a line, decoded.
+	protected List<JsonNode> Posts(string name)
+	{
+		string p = Path.Combine(DataDir, "server", name + ".jsonl");
+		return File.Exists(p) ? File.ReadAllLines(p).Select(l => JsonNode.Parse(l)).ToList() : new List<JsonNode>();
+	}
+
+	// The tracking events the game keeps in its queue file (written when the app pauses or quits).
+	protected JsonNode[] QueuedTrackingEvents() => JsonNode.Parse(File.ReadAllText(Path.Combine(DataDir, "trackingEvent.vir"))).AsArray().ToArray();
+
+	// The messenger stand-in finds no account file (until TANGO_ACCOUNT_FILE is set again): the player stays signed out,
+	// unconnected (no connect bonus, a bank of at most 25 regenerates).
+	protected void NoMessengerAccount() => Environment.SetEnvironmentVariable("TANGO_ACCOUNT_FILE", Path.Combine(DataDir, "none.json"));
+
+	// The messenger account the stand-in signs in with from now on (account.json in dir, by default the data folder):
+	// the player's profile and friends, or the error the sign-in answers with ("Error": n).
+	protected void Account(JObject account, string dir = null)
+	{
+		string path = Path.Combine(dir ?? DataDir, "account.json");
+		File.WriteAllText(path, account.ToString());
+		Environment.SetEnvironmentVariable("TANGO_ACCOUNT_FILE", path);
+	}
+
+	protected void Account(JObject profile, IEnumerable<JObject> friends, string dir = null) =>
+		Account(new JObject(new JProperty("Profile", profile), new JProperty("Friends", new JArray(friends))), dir);
+
+	// A messenger person (last name Lee, with the app, the default photo) on the platforms.
+	protected static JObject Person(string id, string name, params string[] platforms) => new JObject(new JProperty("AccountId", id), new JProperty("FirstName", name),
+		new JProperty("LastName", "Lee"), new JProperty("AppInstalled", true), new JProperty("ProfilePhotoSource", "DEFAULT"), new JProperty("SupportedPlatforms", new JArray(platforms)));
+
 	// The save files in the data folder: "Save_Log" or "Save_0".."Save_4".
 	protected string SavePath(string name) => Path.Combine(DataDir, name + ".exe");
 	protected void WriteSave(string name, string json) => File.WriteAllText(SavePath(name), json);
 	protected void WriteSave(string name, object data) => WriteSave(name, JsonFx.Json.JsonWriter.Serialize(data));
 	protected string ReadSave(string name) => File.Exists(SavePath(name)) ? File.ReadAllText(SavePath(name)) : null;
 	protected T ReadSave<T>(string name) => JsonFx.Json.JsonReader.Deserialize<T>(ReadSave(name));
+	// The newest save, the one the log names.
+	protected PersistedData NewestSave() => ReadSave<PersistedData>("Save_" + ReadSave<PersistedDataLog>("Save_Log").fileId);
 	protected string[] SaveFiles() => Directory.GetFiles(DataDir, "Save_*").Select(Path.GetFileNameWithoutExtension).OrderBy(n => n).ToArray();
 }
