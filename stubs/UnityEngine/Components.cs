@@ -69,7 +69,6 @@ namespace UnityEngine
 			return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
 		}
 
-		public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewport(position));
 		static Vector3 ScreenToViewport(Vector3 p) => new Vector3(Ratio(p.x, Screen.width), Ratio(p.y, Screen.height), p.z);
 
 		public Ray ViewportPointToRay(Vector3 position)
@@ -84,13 +83,12 @@ namespace UnityEngine
 	public class Rigidbody : Component
 	{
 		[NonSerialized] Vector3 m_Velocity, m_AngularVelocity;
-		[NonSerialized] bool m_Sleeping;
 		bool m_IsKinematic, m_UseGravity = true;
 		float m_Mass = 1f;
 		CollisionDetectionMode m_CollisionDetectionMode;
 
-		public Vector3 velocity { get => m_Velocity; set { m_Velocity = value; m_Sleeping = false; } }
-		public Vector3 angularVelocity { get => m_AngularVelocity; set { m_AngularVelocity = value; m_Sleeping = false; } }
+		public Vector3 velocity { get => m_Velocity; set => m_Velocity = value; }
+		public Vector3 angularVelocity { get => m_AngularVelocity; set => m_AngularVelocity = value; }
 		public bool isKinematic { get => m_IsKinematic; set => m_IsKinematic = value; }
 		public bool useGravity { get => m_UseGravity; set => m_UseGravity = value; }
 		public float mass { get => m_Mass; set => m_Mass = value; }
@@ -99,7 +97,6 @@ namespace UnityEngine
 		public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
 		public void MovePosition(Vector3 position) => transform.position = position;
-		public void MoveRotation(Quaternion rot) => transform.rotation = rot;
 
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
 		{
@@ -114,9 +111,8 @@ namespace UnityEngine
 			};
 		}
 
-		public void Sleep() { m_Sleeping = true; m_Velocity = m_AngularVelocity = Vector3.zero; }
-		public void WakeUp() => m_Sleeping = false;
-		public bool IsSleeping() => m_Sleeping;
+		public void Sleep() => m_Velocity = m_AngularVelocity = Vector3.zero;
+		public void WakeUp() { }
 	}
 
 	public class PhysicMaterial : Object
@@ -264,19 +260,16 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		[NonSerialized] readonly Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
-		Texture m_MainTexture;
 
 		internal Material() { }
 		public Material(string contents) { }
 		public Material(Material source)
 		{
 			m_Name = source.m_Name;
-			m_MainTexture = source.m_MainTexture;
 			foreach (var kv in source.m_Colors) m_Colors[kv.Key] = kv.Value;
 		}
 
 		public Color color { get => m_Colors.TryGetValue("_Color", out Color c) ? c : Color.white; set => m_Colors["_Color"] = value; }
-		public Texture mainTexture { get => m_MainTexture; set => m_MainTexture = value; }
 		public void SetColor(string propertyName, Color color) => m_Colors[propertyName] = color;
 	}
 
@@ -286,7 +279,6 @@ namespace UnityEngine
 		Material m_Material;
 		public bool enabled { get => m_Enabled; set => m_Enabled = value; }
 		public Material material { get => m_Material; set => m_Material = value; }
-		public Material sharedMaterial { get => m_Material; set => m_Material = value; }
 	}
 
 	public class MeshRenderer : Renderer { }
@@ -341,7 +333,7 @@ namespace UnityEngine
 	{
 		AudioClip m_Clip;
 		float m_Volume = 1f, m_Pitch = 1f;
-		bool m_Loop, m_Mute;
+		bool m_Loop;
 		[NonSerialized] bool m_Playing, m_Paused;
 		[NonSerialized] float m_StartTime, m_PausedAt;
 
@@ -349,7 +341,6 @@ namespace UnityEngine
 		public float volume { get => m_Volume; set => m_Volume = Mathf.Clamp01(value); }
 		public float pitch { get => m_Pitch; set => m_Pitch = value; }
 		public bool loop { get => m_Loop; set => m_Loop = value; }
-		public bool mute { get => m_Mute; set => m_Mute = value; }
 
 		float Elapsed => (m_Paused ? m_PausedAt : Time.time - m_StartTime) * Math.Abs(m_Pitch);
 		public bool isPlaying => m_Playing && !m_Paused && !(m_Clip is null) && (m_Loop || Elapsed < m_Clip.length);
@@ -382,23 +373,20 @@ namespace UnityEngine
 		}
 	}
 
-	// Emission is state only: a non-looping system plays for duration and stays alive startLifetime longer.
+	// Emission is state only: a non-looping system plays for duration.
 	public sealed class ParticleSystem : Component
 	{
-		float m_Duration = 5f, m_StartLifetime = 5f, m_EmissionRate = 10f;
+		float m_Duration = 5f, m_StartLifetime = 5f;
 		bool m_Loop = true, m_PlayOnAwake = true;
 		[NonSerialized] bool m_Playing;
 		[NonSerialized] float m_Since = float.NegativeInfinity, m_StoppedAt = float.NegativeInfinity;
 
 		public float duration { get => m_Duration; set => m_Duration = value; }
 		public float startLifetime { get => m_StartLifetime; set => m_StartLifetime = value; }
-		public float emissionRate { get => m_EmissionRate; set => m_EmissionRate = value; }
 		public bool loop { get => m_Loop; set => m_Loop = value; }
 		public bool playOnAwake { get => m_PlayOnAwake; set => m_PlayOnAwake = value; }
 
 		public bool isPlaying => m_Playing && (m_Loop || Time.time - m_Since < m_Duration);
-		public bool IsAlive(bool withChildren = true) => Each(withChildren, p =>
-			p.isPlaying || Time.time - (p.m_Playing ? p.m_Since + p.m_Duration : p.m_StoppedAt) < p.m_StartLifetime);
 
 		public void Play(bool withChildren = true) => Each(withChildren, p => { if (!p.isPlaying) { p.m_Playing = true; p.m_Since = Time.time; } return false; });
 		public void Stop(bool withChildren = true) => Each(withChildren, p =>

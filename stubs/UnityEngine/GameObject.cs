@@ -42,7 +42,6 @@ namespace UnityEngine
 		public Transform transform => m_Transform;
 		public int layer { get => m_Layer; set => m_Layer = value; }
 		public string tag { get => m_Tag; set => m_Tag = value; }
-		public bool CompareTag(string tag) => m_Tag == tag;
 		public bool activeSelf => m_ActiveSelf;
 		public bool activeInHierarchy => m_ActiveSelf && !m_Dying && (m_Transform.m_Parent is null ? !m_OutsideScene : m_Transform.m_Parent.m_GameObject.activeInHierarchy);
 		internal bool ActiveChain => m_ActiveSelf && (m_Transform.m_Parent is null || m_Transform.m_Parent.m_GameObject.ActiveChain);
@@ -238,8 +237,6 @@ namespace UnityEngine
 			else rotation = q * rotation;
 		}
 
-		public void Translate(Vector3 translation, Space relativeTo = Space.Self) =>
-			position += relativeTo == Space.Self ? rotation * translation : translation;
 	}
 
 	public class Behaviour : Component

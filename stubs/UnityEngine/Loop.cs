@@ -386,6 +386,5 @@ namespace UnityEngine
 		// Unscaled game time of the frames run so far (the loop runs on a fixed frame time, so this is deterministic).
 		public static float realtimeSinceStartup => (float)Engine.s_Unscaled;
 		public static float timeSinceLevelLoad => time;
-		public static int frameCount => Engine.s_Frame;
 	}
 }

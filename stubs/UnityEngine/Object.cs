@@ -19,7 +19,6 @@ namespace UnityEngine
 		internal virtual string GetName() => m_Name;
 		internal virtual void SetName(string value) => m_Name = value;
 
-		public int GetInstanceID() => m_Id;
 		public override int GetHashCode() => m_Id;
 		public override bool Equals(object other) => other is Object o ? this == o : other == null && m_Destroyed;
 		public override string ToString() => name + " (" + GetType().FullName + ")";
@@ -41,7 +40,6 @@ namespace UnityEngine
 			if (!IsNull(obj)) Engine.ScheduleDestroy(obj, t);
 		}
 
-		public static void DontDestroyOnLoad(Object target) { }
 	}
 
 	public class ScriptableObject : Object

@@ -46,7 +46,6 @@ namespace UnityEngine
 				return p;
 			}
 		}
-		public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
 		public static bool isPlaying => true;
 		public static RuntimePlatform platform => RuntimePlatform.Android;
 		public static NetworkReachability internetReachability => EngineHost.InternetReachability;
@@ -86,8 +85,6 @@ namespace UnityEngine
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
 		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
-		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
 	}
 
