@@ -1010,14 +1010,13 @@ public class CDGameScene : MonoBehaviour, IPausable
 			// local time.
 			_backgroundTime = System.DateTime.Now.Subtract(_pausedTime);
 			
-			// A background stay of 30 minutes or more closes the session; a shorter one continues
-			// it, but the session start is reset either way.
+			// A background stay of 30 minutes or more closes the session and starts a new one; a
+			// shorter one continues it.
 			if(_backgroundTime.TotalMinutes >= 30)
 			{
 				SessionOver();
+				_sessionStartTime = nowDate;
 			}
-			
-			_sessionStartTime = nowDate;
 		}
 	}
 }

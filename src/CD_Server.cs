@@ -86,7 +86,7 @@ public class CDServer : MonoBehaviour
     {
         //flag that we are checking the version
         _checkingVersion = true;
-        while (_checkingVersion)
+        while (_checkingVersion && cb._cb != null)
         {
             //start the version check cor
             StartCoroutine(GetLatestVersionCor(cb));
@@ -178,8 +178,7 @@ public class CDServer : MonoBehaviour
         if (cb._cb != null)
         {
             cb._cb(success);
-            if (success)
-                cb._cb = null;
+            cb._cb = null;
         }
     }
 

@@ -185,8 +185,8 @@ public class Challenge : ValidatingMessage {
 	}
 
 	/// <summary>
-	/// The first call records the game as unclaimed (0) and saves, so it returns true exactly once
-	/// before CollectPrize sets 1.
+	/// The first call records the game as unclaimed (0) and saves; it returns true until CollectPrize
+	/// sets 1 (2 is a reward given on display and not yet claimed).
 	/// </summary>
 	public bool HasPrize()
 	{
@@ -198,7 +198,7 @@ public class Challenge : ValidatingMessage {
 		}
 		else
 		{
-			return DataPersister.instance._data.challengeRewardClaimed[gameId] == 0;
+			return DataPersister.instance._data.challengeRewardClaimed[gameId] == 0 || DataPersister.instance._data.challengeRewardClaimed[gameId] == 2;
 		}
 	}
 

@@ -76,7 +76,8 @@ public class ChallengeEndScreen : FCWindowBase
 		//make sure data is not null -- because we are testing via challenge loading screen
 		if(DataPersister.instance != null && DataPersister.instance._data != null)
 		{
-			alreadyCollected = !challenge.HasPrize();
+			alreadyCollected = !challenge.HasPrize() || DataPersister.instance._data.challengeRewardClaimed[challenge.gameId] == 2;
+			if(!alreadyCollected) DataPersister.instance._data.challengeRewardClaimed[challenge.gameId] = 2;
 		}
 
 		if(amount <= 0)
@@ -261,7 +262,6 @@ public class ChallengeEndScreen : FCWindowBase
 
 	public void ClickSendGift()
 	{
-		// UpdateTaunt runs even when sending is refused, so every click restarts the 24-hour wait.
 		if(ChallengeHelper.CanTaunt(_challenge))
 		{
 			_buttonFeedback.Show("Sent");
@@ -276,9 +276,8 @@ public class ChallengeEndScreen : FCWindowBase
 			                                  sub1 = TrackingEventSub1.tango, sub2 = TrackingEventSub2.gift, sub3 = currency, sub6 = "send", 
 			                                  cnt = 1, target_snId = _challenge.otherSnId
 			});
+			ChallengeHelper.UpdateTaunt(_challenge);
 		}
-
-		ChallengeHelper.UpdateTaunt(_challenge);
 	}
 	
 	void ButtonMoreGemsClicked()

@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections;
 
 public class ChallengeLoadingScreen : FCWindowBase
 {
@@ -45,9 +46,15 @@ public class ChallengeLoadingScreen : FCWindowBase
 		else
 		{
 			ConsoleLog.instance.AddMessage("ChallengeLoadingScreen: error getting version", false);
-			// On failure this asks again with itself as the callback, retrying until it succeeds.
-			CDServer.instance.GetLatestVersion(FinishedVersionCheck);
+			// On failure this asks again one check interval later, while the screen is shown, until it succeeds.
+			StartCoroutine(CheckVersionAgainCor());
 		}
+	}
+
+	IEnumerator CheckVersionAgainCor()
+	{
+		yield return new WaitForSeconds(5);
+		CDServer.instance.GetLatestVersion(FinishedVersionCheck);
 	}
 
 	/// <summary>

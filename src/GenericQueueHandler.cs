@@ -26,6 +26,7 @@ public class GenericQueueHandler<T> where T : class
 		// queue and its file.
 		if (this._q.Count >= 500)
 		{
+			this.ProcessQ();
 			return;
 		}
 		this._q.Enqueue(newObject);

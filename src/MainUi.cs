@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Holoville.HOTween;
 
 public class MainUi : MonoBehaviour
@@ -313,8 +314,7 @@ public class MainUi : MonoBehaviour
   }
   
   /// <summary>
-  /// Tries only from level 4 up. Each retry waits 0.2 s but passes the same tryNumber, so the limit
-  /// of 10 is never reached and the polling goes on until authentication.
+  /// Tries only from level 4 up. Each retry waits 0.2 s, at most 10 tries.
   /// </summary>
   public IEnumerator OpenChallengesIfAuthenticated(int tryNumber)
   {
@@ -329,7 +329,7 @@ public class MainUi : MonoBehaviour
         else
         {
           yield return new WaitForSeconds(0.2f);
-          StartCoroutine(OpenChallengesIfAuthenticated(tryNumber));
+          StartCoroutine(OpenChallengesIfAuthenticated(tryNumber + 1));
         }
       }
     }
@@ -876,8 +876,7 @@ public class MainUi : MonoBehaviour
 
   /// <summary>
   /// Windows are tracked twice: the set answers "is it already open" and the stack gives close
-  /// order. Hiding always pops the stack top, so the window passed to HideWindow must be the top
-  /// one or the two get out of step.
+  /// order.
   /// </summary>
   public void ShowWindow(FCWindowBase window, float zMod = 0, WindowAnchor windowAnchor = WindowAnchor.CENTER)
   {
@@ -1013,8 +1012,7 @@ public class MainUi : MonoBehaviour
       _windowInTransition = true;
       
       _activeWindows.Remove(window);
-      // Pop removes whatever is on top of the stack, not necessarily the window passed in.
-      _windowStack.Pop();
+      _windowStack = new Stack<FCWindowBase>(_windowStack.Where(w => w != window).Reverse());
       
       if (_activeWindows.Count == 0) 
       { 

@@ -59,7 +59,7 @@ public class PersistedData : ValidatingMessage
     public string challengeLastTaunt;
     public string challengeCoinPatternName;
     public Dictionary<string, string> challengeTauntTimestamp;
-    public Dictionary<string, int> challengeRewardClaimed; //-1 = none, 0 = not claimed, 1 = claimed
+    public Dictionary<string, int> challengeRewardClaimed; //-1 = none, 0 = not claimed, 1 = claimed, 2 = given on display, not claimed
 
     public int etceteraNotifIDofflineCoinRefill = -1;
 

@@ -173,6 +173,17 @@ public class PrizeScreenPrize : MonoBehaviour
         {
             _buttonComplete.SetDisabled();
         }
+
+        _gemCost.text = upgrade.GetPremiumCoinCost().ToString();
+        _gemCost.Commit();
+        if(level < upgrade._maxLevel)
+        {
+            _buttonBuy.SetEnabled();
+        }
+        else
+        {
+            _buttonBuy.SetDisabled();
+        }
     }
 
     /// <summary>

@@ -29,6 +29,7 @@ namespace GameServer
 
         HttpListener _listener;
         Thread _thread;
+        readonly HashSet<string> _approvedOrders = new HashSet<string>();
 
         public int Port { get; private set; }
         public string StoreDir { get; private set; }
@@ -50,6 +51,13 @@ namespace GameServer
             }
             _thread = new Thread(Loop) { IsBackground = true, Name = "GameServer" };
             _thread.Start();
+        }
+
+        // Test hook (the stand-in's own API): the purchase check accepts the receipt of this order; every other stays refused.
+        public void ApproveReceipt(string orderId)
+        {
+            lock (_approvedOrders)
+                _approvedOrders.Add(orderId);
         }
 
         public void Stop()
@@ -106,7 +114,7 @@ namespace GameServer
                 case "/utd/event2": answer = Append("events", pd); break;
                 case "/utd/user": answer = Append("users", pd); break;
                 case "/logs/postLog": answer = Append("logs", pd); break;
-                case "/rv/a": answer = RefuseReceipt(pd); break;
+                case "/rv/a": answer = CheckReceipt(pd); break;
                 default: Reply(ctx, 404, "", "text/plain"); return;
             }
             Reply(ctx, 200, answer, "text/plain");
@@ -257,7 +265,7 @@ namespace GameServer
                 ["json"] = Parse(pd.json),
             };
             File.AppendAllText(Path.Combine(StoreDir, name + ".jsonl"), line.ToJsonString() + "\n");
-            return "0";
+            return HashOk(pd) ? "0" : "1";
         }
 
         static JsonNode Parse(string json)
@@ -268,10 +276,13 @@ namespace GameServer
             catch (JsonException) { return json; }
         }
 
-        // Purchase check: always refuses, for the receipt it was sent.
-        static string RefuseReceipt(PostData pd)
+        // Purchase check (the order id comes as giftGuid): refuses, for the receipt it was sent, unless a test approved the order.
+        string CheckReceipt(PostData pd)
         {
-            var response = new ReceiptVerificationResponse { valid = false, receiptId = pd.log, guid = pd.guid, deviceId = pd.deviceId };
+            bool valid;
+            lock (_approvedOrders)
+                valid = HashOk(pd) && _approvedOrders.Contains(pd.giftGuid);
+            var response = new ReceiptVerificationResponse { valid = valid, receiptId = pd.log, guid = pd.guid, deviceId = pd.deviceId };
             response.SetHash();
             return JsonWriter.Serialize(response);
         }

@@ -42,7 +42,7 @@ static class Prefabs
 		Register<tk2dSprite>("Popups/SpritePopup");
 		Register<tk2dSprite>("Popups/Rays");
 		Filler.Fill(Register<CDLevelUpBonusItem>("Popups/LevelUpBonusItem"));
-		for (CoinType t = CoinType.Normal; t < CoinType.LENGTH; t++) Coin(t);
+		for (CoinType t = CoinType.Normal; t < CoinType.Prize; t++) Coin(t);
 		foreach (string x in Enum.GetNames(typeof(CDCoinExpCoin.ExpType)))
 			EngineHost.RegisterResource("Prefabs/Coins/ExpCoin_" + x, new Material("") { name = "ExpCoin_" + x });
 		PrizeSets();
