@@ -188,6 +188,7 @@ public class ProgressTests : GameTest
 		Assert.Equal(-264f, rows[1].transform.localPosition.y);
 
 		int gems = Gems;
+		Assert.Equal("10", gnomes._gemCost.text);
 		Assert.True(Click(gnomes._buttonBuy._ui));
 		Assert.Equal((gems - 10, 2), (Gems, silver._currentLevel));
 		Assert.Equal(new[] { true, true, false, false }, gnomes._yellowBars.Select(b => b.activeSelf));
@@ -197,6 +198,20 @@ public class ProgressTests : GameTest
 		RunSeconds(0.5f);
 		Assert.False(gnomes._expanded);
 		Assert.Equal(-154f, rows[1].transform.localPosition.y);
+		Assert.Empty(Exceptions);
+	}
+
+	// At a set's top level its upgrade can no longer be bought: the buy button is off and the level stays.
+	[Fact]
+	public void AnUpgradeAtItsTopLevelCannotBeBought()
+	{
+		Play();
+		Up(UpgradeType.SilverCoinChance)._currentLevel = 4;
+		PrizeScreenPrize gnomes = OpenPrizes()[0];
+		int gems = Gems;
+		Assert.False(Click(gnomes._buttonBuy._ui));
+		Assert.Equal((4, gems), (Up(UpgradeType.SilverCoinChance)._currentLevel, Gems));
+		Assert.Equal("25% of dropped coins are silver", gnomes._prizeDescription.text);
 		Assert.Empty(Exceptions);
 	}
 

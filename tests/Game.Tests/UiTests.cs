@@ -174,6 +174,41 @@ public class UiTests : GameTest
 		Assert.False(Ui.WindowsOpen());
 	}
 
+	// A notice that closes itself under a newer window takes itself off the stack, not the newer one: back then
+	// closes the newer window.
+	[Fact]
+	public void ANoticeClosingUnderANewerWindowLeavesItOnTop()
+	{
+		Boot();
+		FCNotification.ShowNotification("Coins arrived", 2f);
+		RunSeconds(0.5f);
+		FCNotification.ShowNotification("Gift sent", 10f);
+		RunSeconds(2f);
+		Assert.Equal("Gift sent", Open<FCNotification>()._caption.text);
+		Back();
+		Assert.False(Ui.WindowsOpen());
+		Assert.Null(Open<FCNotification>());
+	}
+
+	// From level 4 the start polls ten times, 0.2 s apart, for a sign-in to open the challenge window; a sign-in
+	// after that opens nothing by itself.
+	[Fact]
+	public void TheChallengeWindowPollStopsAfterTenTries()
+	{
+		NoMessengerAccount();
+		Boot();
+		CDTuningManager._xpManager._currentLevel = 4;
+		EngineHost.ApplicationQuit();
+		Restart();
+		RunSeconds(3f);
+		Environment.SetEnvironmentVariable("TANGO_ACCOUNT_FILE", null);
+		Tango.instance.Authenticate(true);
+		RunSeconds(1f);
+		Assert.True(Tango.instance._authenticated);
+		Assert.False(Ui.WindowsOpen());
+		Assert.Empty(Exceptions);
+	}
+
 	// While signed out the options show the connect button, which signs in and then hides; music and sound switch the
 	// player (the mode's music stops and starts again); feedback opens a mail; closing tracks the final settings; they
 	// are kept in the save and used at the next start.
