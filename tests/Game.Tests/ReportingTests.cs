@@ -69,7 +69,7 @@ public class ReportingTests : GameTest
 		Assert.Empty(QueuedTrackingEvents());
 	}
 
-	// The queue holds at most 500 events: later ones are dropped.
+	// The queue holds at most 500 events: later ones are dropped. A full queue is still sent when the next event comes.
 	[Fact]
 	public void TheQueueDropsEventsPast500()
 	{
@@ -80,6 +80,14 @@ public class ReportingTests : GameTest
 		JsonNode[] saved = QueuedTrackingEvents();
 		Assert.Equal(500, saved.Length);
 		Assert.DoesNotContain(saved, e => (double)e["val"] == 599);
+
+		StartServer();
+		Restart();
+		CDServer.instance.UploadUserEvent(Play(600));
+		RunSeconds(20f);
+		Assert.Contains(Events("job"), e => (double)e["json"]["val"] == 0);
+		EngineHost.ApplicationPause(true);
+		Assert.Empty(QueuedTrackingEvents());
 	}
 
 	// The player's data is posted once the save is loaded; a failed post is tried again a minute or two later, and

@@ -336,7 +336,8 @@ public class UiTests : GameTest
 		Assert.Empty(Exceptions);
 	}
 
-	// Coming back after 30 minutes or more away ends the session (counted and saved); a shorter stay goes on with it.
+	// Coming back after 30 minutes or more away ends the session (counted and saved); a shorter stay goes on with it,
+	// its length (tracked in minutes) counted from the session's start.
 	[Theory]
 	[InlineData(29, 0)]
 	[InlineData(31, 1)]
@@ -345,9 +346,15 @@ public class UiTests : GameTest
 		Boot();
 		int sessions = DataPersister.instance._data.numSessions;
 		EngineHost.ApplicationPause(true);
-		typeof(CDGameScene).GetField("_pausedTime", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(CDGameScene.instance, DateTime.Now.AddMinutes(-minutes));
+		// The time away: the pause and the session start moved that far back.
+		foreach (FieldInfo f in new[] { "_pausedTime", "_sessionStartTime" }.Select(n => typeof(CDGameScene).GetField(n, BindingFlags.Instance | BindingFlags.NonPublic)))
+			f.SetValue(CDGameScene.instance, ((DateTime)f.GetValue(CDGameScene.instance)).AddMinutes(-minutes));
 		EngineHost.ApplicationPause(false);
 		Assert.Equal(sessions + ended, NewestSave().numSessions);
+		RunSeconds(1f);
+		EngineHost.ApplicationQuit();
+		Assert.InRange((double)QueuedTrackingEvents().First(e => (string)e["sub1"] == "session_complete")["val"], minutes, minutes + 1);
+		Assert.Empty(Exceptions);
 	}
 
 	// Text popups grow from the centre and go; a sprite popup shows its type's sprite half a second after the one
