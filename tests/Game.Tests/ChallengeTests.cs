@@ -320,6 +320,19 @@ public class ChallengeTests : GameTest
 		Assert.Empty(Exceptions);
 	}
 
+	// Bob's finished challenge, seeded through the game's own save as Ann's round, in his list.
+	Challenge Finished(int annScore, int bobScore)
+	{
+		StartServer();
+		Play("b");
+		var seed = new Challenge { gameId = "new", snId = "idA", yourName = "Ann", otherSnId = "idB", otherName = "Bob", yourScore = annScore, otherScore = bobScore, pattern = "CoinPattern_spread1" };
+		CDServer.instance.ChallengeSave(seed);
+		Wait(() => seed.gameId != "new");
+		CDServer.instance.ForceChallengeListUpdate();
+		Wait(() => CDServer.instance._challenges.Length == 1);
+		return CDServer.instance._challenges.Single();
+	}
+
 	// Bob's finished challenge (seeded through the game's own save as Ann's round) waits in his list with its reward: a
 	// prize for a win, 3 coins for a loss, 10 for a draw. Opening it grants the reward, claiming marks it in the save;
 	// after that neither reopening nor a restart grants it again, and the list and badge no longer count it.
@@ -329,13 +342,7 @@ public class ChallengeTests : GameTest
 	[InlineData(15, 15, "Draw!", 10, 0)]
 	public void EachRewardIsClaimedOnce(int annScore, int bobScore, string title, int coins, int prizes)
 	{
-		StartServer();
-		Play("b");
-		var seed = new Challenge { gameId = "new", snId = "idA", yourName = "Ann", otherSnId = "idB", otherName = "Bob", yourScore = annScore, otherScore = bobScore, pattern = "CoinPattern_spread1" };
-		CDServer.instance.ChallengeSave(seed);
-		Wait(() => seed.gameId != "new");
-		CDServer.instance.ForceChallengeListUpdate();
-		Wait(() => CDServer.instance._challenges.Length == 1);
+		Finished(annScore, bobScore);
 		Assert.Equal("1", Ui<ChallengePushBadge>().pushCount.text);
 		MainUi.instance.ShowChallengeScreen();
 		Wait(() => Items<ChallengeScreenItem>(ChallengeScreen.instance).Any());
@@ -392,6 +399,69 @@ public class ChallengeTests : GameTest
 		RunSeconds(1f);
 		Assert.Null(Ui<ChallengeScreen>());
 		Assert.Null(Ui<FriendSelectorScreen>());
+		Assert.Empty(Exceptions);
+	}
+
+	// The end screen gives its reward once however often it is shown: back and shown again credits nothing more, and
+	// the claim button still claims it.
+	[Fact]
+	public void ShowingTheEndScreenAgainGivesNoSecondReward()
+	{
+		Challenge ch = Finished(20, 12);
+		int coins = NormalCoins;
+		for (int i = 0; i < 3; i++)
+		{
+			if (i == 2) Assert.Equal(coins + 3, NormalCoins);
+			MainUi.instance.ShowChallengeEndScreen(ch);
+			RunSeconds(1f);
+			Ui<ChallengeEndScreen>().SendMessage(i < 2 ? "ButtonBackClicked" : "ButtonCollectRewardClicked");
+			RunSeconds(1f);
+		}
+		Assert.Null(Ui<ChallengeEndScreen>());
+		Assert.Equal((coins + 3, 1), (NormalCoins, DataPersister.instance._data.challengeRewardClaimed[ch.gameId]));
+		Assert.Empty(Exceptions);
+	}
+
+	// Only a sent gift starts the 24-hour wait: a tap refused within it leaves the stored time as it was.
+	[Fact]
+	public void ARefusedGiftKeepsTheWait()
+	{
+		Challenge ch = Finished(20, 12);
+		MainUi.instance.ShowChallengeEndScreen(ch);
+		RunSeconds(1f);
+		Ui<ChallengeEndScreen>().ClickSendGift();
+		string sent = DataPersister.instance._data.challengeTauntTimestamp[ch.gameId] = DateTime.Now.AddHours(-23).ToString();
+		Ui<ChallengeEndScreen>().ClickSendGift();
+		RunSeconds(0.5f);
+		Assert.Single(TangoSDK.Session.SentMessages, m => m.Headline == "Check this out, I just sent you a free gift!");
+		Assert.Equal(sent, DataPersister.instance._data.challengeTauntTimestamp[ch.gameId]);
+		Assert.Empty(Exceptions);
+	}
+
+	// With the backend unreachable the loading screen asks for the version again every 5 s (one alert each) and Begin
+	// stays refused; back in the normal game it asks no more.
+	[Fact]
+	public void AnUnreachableBackendIsAskedEveryFiveSeconds()
+	{
+		StartServer();
+		Play("a");
+		Click(MainUi.instance._buttonChallenge);
+		Wait(() => FriendSelectorScreen.instance != null && Items<FriendSelectorScreenItem>(FriendSelectorScreen.instance).Any());
+		RunSeconds(1f);
+		Server.Stop();
+		Items<FriendSelectorScreenItem>(FriendSelectorScreen.instance).Single().SendMessage("ButtonChallengeClicked");
+		Wait(() => Ui<ChallengeLoadingScreen>() != null);
+		RunSeconds(11f);
+		Assert.InRange(EtceteraAndroid.Alerts.Count, 2, 3);
+		ChallengeLoadingScreen loading = Ui<ChallengeLoadingScreen>();
+		loading.SendMessage("ButtonBeginClicked");
+		RunSeconds(1f);
+		Assert.NotNull(Ui<ChallengeLoadingScreen>());
+		loading.SendMessage("ButtonBackClicked");
+		Wait(() => CDGameScene.instance.mode == CDGameScene.GameMode.Normal);
+		int alerts = EtceteraAndroid.Alerts.Count;
+		RunSeconds(11f);
+		Assert.Equal(alerts, EtceteraAndroid.Alerts.Count);
 		Assert.Empty(Exceptions);
 	}
 }
