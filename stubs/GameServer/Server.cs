@@ -250,10 +250,11 @@ namespace GameServer
         // One line per post: what arrived, decoded.
         string Append(string name, PostData pd)
         {
+            bool hashOk = HashOk(pd);
             var line = new JsonObject
             {
                 ["received"] = DateTime.UtcNow,
-                ["hashValid"] = HashOk(pd),
+                ["hashValid"] = hashOk,
                 ["guid"] = pd.guid,
                 ["deviceId"] = pd.deviceId,
                 ["snId"] = pd.snId,
@@ -265,7 +266,7 @@ namespace GameServer
                 ["json"] = Parse(pd.json),
             };
             File.AppendAllText(Path.Combine(StoreDir, name + ".jsonl"), line.ToJsonString() + "\n");
-            return HashOk(pd) ? "0" : "1";
+            return hashOk ? "0" : "1";
         }
 
         static JsonNode Parse(string json)

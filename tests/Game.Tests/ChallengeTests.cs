@@ -409,14 +409,17 @@ public class ChallengeTests : GameTest
 	{
 		Challenge ch = Finished(20, 12);
 		int coins = NormalCoins;
-		for (int i = 0; i < 3; i++)
+		void ShowThen(string button)
 		{
-			if (i == 2) Assert.Equal(coins + 3, NormalCoins);
 			MainUi.instance.ShowChallengeEndScreen(ch);
 			RunSeconds(1f);
-			Ui<ChallengeEndScreen>().SendMessage(i < 2 ? "ButtonBackClicked" : "ButtonCollectRewardClicked");
+			Ui<ChallengeEndScreen>().SendMessage(button);
 			RunSeconds(1f);
 		}
+		ShowThen("ButtonBackClicked");
+		ShowThen("ButtonBackClicked");
+		Assert.Equal(coins + 3, NormalCoins);
+		ShowThen("ButtonCollectRewardClicked");
 		Assert.Null(Ui<ChallengeEndScreen>());
 		Assert.Equal((coins + 3, 1), (NormalCoins, DataPersister.instance._data.challengeRewardClaimed[ch.gameId]));
 		Assert.Empty(Exceptions);
