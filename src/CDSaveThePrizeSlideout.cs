@@ -234,6 +234,8 @@ public class CDSaveThePrizeSlideout : MonoBehaviour {
 	public void Hide(float delay = 0)
 	{
 		Tango.instance._onFriendsLoaded -= OnDataLoaded;
+		// Drops a hide still waiting (the delayed one after a help request), so disable runs once.
+		HOTween.Kill(_handle);
 		HOTween.To(_handle, 0.3f, new TweenParms().Prop("AnchorOffsetPixels", _anchorOffscreen_left).OnUpdate(_handle.ForceUpdateTransform).Ease(EaseType.EaseInCubic).Delay(delay).OnComplete(disable));
 	}
 	public void disable()

@@ -97,7 +97,7 @@ public class PrizeScreenPrize : MonoBehaviour
             obj.transform.localRotation = prizeSet._prefab._t.localRotation;
             prize.SetData(prizeSet, i);
 
-            HelperMethods.ChangeLayer(obj, LayerMask.NameToLayer("UiPrizes"));
+            HelperMethods.ChangeLayer(prize._go, LayerMask.NameToLayer("UiPrizes"));
 
             _prizeList[i] = prize;
         }

@@ -201,6 +201,20 @@ public class ProgressTests : GameTest
 		Assert.Empty(Exceptions);
 	}
 
+	// A prize whose model lies on a child object: the row's copies draw the child on the UI prizes layer too.
+	[Fact]
+	public void ThePrizeScreenDrawsPrizeModelsOnItsLayer()
+	{
+		EngineHost.RegisterLayer("UiPrizes", 8);
+		Filler.Child(Prefab("Prizes/Gnomes"), "model").AddComponent<MeshRenderer>();
+		Play();
+		PrizeScreenPrize gnomes = OpenPrizes()[0];
+		Renderer[] models = gnomes._slotPositions.SelectMany(s => s.GetComponentsInChildren<Renderer>(true)).ToArray();
+		Assert.Equal(8, models.Length);
+		Assert.All(models, r => Assert.Equal(8, r.gameObject.layer));
+		Assert.Empty(Exceptions);
+	}
+
 	// At a set's top level its upgrade can no longer be bought: the buy button is off and the level stays.
 	[Fact]
 	public void AnUpgradeAtItsTopLevelCannotBeBought()

@@ -364,9 +364,11 @@ public class TangoTests : GameTest
 	}
 
 	// A prize lost while connected: the slideout lists the friends, all checked; asking for help sends each a help
-	// message, and the prize is back on the board once the slideout has closed.
-	[Fact]
-	public void FriendsHelpSaveALostPrize()
+	// message, and the prize is back on the board once the slideout has closed (once, when dismissed while it waits).
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void FriendsHelpSaveALostPrize(bool dismiss)
 	{
 		SignedIn();
 		LosePrize();
@@ -381,6 +383,7 @@ public class TangoTests : GameTest
 		RunSeconds(0.5f);
 		Assert.Equal(new[] { "f-Alice", "f-Bob" }, Sent.Select(m => m.To.Single()));
 		Assert.Equal(before, onBoard());
+		if (dismiss) s.DismissClicked();
 		RunSeconds(3f);
 		Assert.False(s.gameObject.activeSelf);
 		Assert.Equal(before + 1, onBoard());
