@@ -197,6 +197,7 @@ public class CDSaveThePrizeSlideout : MonoBehaviour {
 		{
 			_bg.dimensions = new Vector2(_bg.dimensions.x, UNCONNECTED_HEIGHT);
 			_hideWhenUnconnected.SetActive(false);
+			Tango.instance._onFriendsLoaded -= OnDataLoaded;
 			Tango.instance._onFriendsLoaded += OnDataLoaded;
 		}
 

@@ -14,6 +14,12 @@ public class ChallengePushBadge : MonoBehaviour {
         CDServer.instance._onChallengeListUpdated += ChallengeListUpdated;
         UpdatePush(0);
     }
+
+    void OnDestroy () {
+        if( CDServer.instance != null ) {
+            CDServer.instance._onChallengeListUpdated -= ChallengeListUpdated;
+        }
+    }
 	
 	public void ChallengeListUpdated()
     {

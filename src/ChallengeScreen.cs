@@ -66,7 +66,7 @@ public class ChallengeScreen : FCScrollableRefreshableWindow {
             tries++;
         }
 
-        if (tries < 10) {
+        if (Tango.instance._authenticated) {
             GetData(true);
         }
 

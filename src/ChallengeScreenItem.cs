@@ -66,6 +66,8 @@ public class ChallengeScreenItem : MonoBehaviour {
         }
 
         if( _buttonText != null && _score != null ) {
+            // The label is white unless a taunt must wait (grey, below).
+            _buttonText.color = Color.white;
             // On your turn the row shows the opponent's score, and on their turn it shows your own
             // score.
             switch( challenge.State ) {

@@ -25,6 +25,7 @@ public class FriendSelectorScreen : FCScrollableRefreshableWindow
 	public void FriendsLoaded()
 	{
 		CDServer.instance.ForceChallengeListUpdate();
+		CDServer.instance._onChallengeListUpdated -= this.OnDataLoaded;
 		CDServer.instance._onChallengeListUpdated += this.OnDataLoaded;
 	}
 	protected override int GetCustomDataNumItems()

@@ -94,7 +94,7 @@ public class FriendSelectorScreenItem : MonoBehaviour
 		if (!this._visible)
 		{
 			int countOut = 5;
-			while (countOut > 0)
+			while (countOut > 0 && !this._visible)
 			{
 				countOut--;
 				if (!this.IsPlaceholderProfilePic())
@@ -102,6 +102,8 @@ public class FriendSelectorScreenItem : MonoBehaviour
 					this.UnloadProfilePic();
 					countOut = 0;
 				}
+				// A picture still loading is checked again a second later.
+				yield return new WaitForSeconds(1f);
 			}
 		}
 		yield break;
