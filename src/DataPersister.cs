@@ -92,7 +92,7 @@ public class DataPersister
 
     public void AddBeforeDataLoadedCallback(Action cb)
     {
-        _beforeDataLoaded = cb;
+        _beforeDataLoaded += cb;
         if (_loadedData)
         {
             cb.Invoke();
@@ -161,7 +161,7 @@ public class DataPersister
 
     public bool ReplaceDataWithDownloadedSave(string json, Action cb = null)
     {
-        string previousJson = string.Copy(_json);
+        string previousJson = _json;
         bool loadedNewSave = false;
         
         if (json != null && json != "null" && json != String.Empty)
@@ -326,6 +326,7 @@ public class DataPersister
             catch(Exception e)
             {
                 success = false;
+                _data = null;
                 
                 ConsoleLog.instance.AddMessage(e.ToString());
                 ConsoleLog.instance.AddMessage(_json);

@@ -155,6 +155,23 @@ public class SaveTests : GameTest
 		Assert.Equal(11, CDCoinBank.gems.getCoinCount());
 	}
 
+	// A downloaded save replaces the data, also on a fresh install before the first write; a corrupt one is refused and
+	// the last written save comes back.
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void ADownloadedSaveReplacesTheDataUnlessCorrupt(bool corrupt)
+	{
+		Boot();
+		if (corrupt) EngineHost.ApplicationPause(true);
+		string guid = DataPersister.instance._data.guid;
+
+		Assert.True(DataPersister.instance.ReplaceDataWithDownloadedSave(corrupt ? "{\"guid\":" : JsonFx.Json.JsonWriter.Serialize(Save(4, gems: 4))));
+
+		Assert.Equal(corrupt ? guid : "guid4", DataPersister.instance._data.guid);
+		Assert.Equal(corrupt, Log.Contains("reverted to 'working' json"));
+	}
+
 	// Dates (to the tick), floats, dictionaries and sets written by a save read back with the same hash.
 	[Fact]
 	public void TheHashSurvivesASaveAndReload()
