@@ -121,6 +121,7 @@ public class Tango : MonoBehaviour {
 			EtceteraAndroid.showAlert(header, errorText, exitButtonText, "Cancel");
 		} else if (header != null) {
 			EtceteraAndroidManager.alertButtonClickedEvent += HideError;
+			EtceteraAndroidManager.alertCancelledEvent += ClearCallbacks;
 			EtceteraAndroid.showAlert(header, errorText, "Close");
 		}
 	}
@@ -156,6 +157,9 @@ public class Tango : MonoBehaviour {
 	public void Disconnect () {
 		TangoSDK.SessionFactory.getSession().uninit();
 		_authenticated = false;
+		// The next sign-in, perhaps with another account, fetches its own profile and friends.
+		_me = null;
+		_nextGetFriendsTime = DateTime.MinValue;
 		// Clearing the stored id stops later saves from tying data to the old account.
 		DataPersister.instance._TangoUserId = null;
 	}
@@ -399,6 +403,7 @@ public class Tango : MonoBehaviour {
 		}
 
 		// One stored callback means only one challenge message can be awaited at a time.
+		_sendingChallengeMessage = true;
 		_sendChallengeMessageCallback = cb;
 
 		List<string> to = new List<string>();

@@ -129,6 +129,21 @@ public class TangoTests : GameTest
 		Assert.Empty(Exceptions);
 	}
 
+	// After a disconnect another account signs in with its own profile and friends.
+	[Fact]
+	public void AnotherAccountAfterADisconnectBringsItsOwn()
+	{
+		SignedIn();
+		T.Disconnect();
+		Account(Person("you", "Kim", "ANDROID"), new[] { Person("f-Dave", "Dave", "IOS") });
+		T.Authenticate(true);
+		RunSeconds(1f);
+
+		Assert.Equal("you", T._me.id);
+		Assert.Equal("you", DataPersister.instance._TangoUserId);
+		Assert.Equal(new[] { "Dave" }, Names);
+	}
+
 	// A failed sign-in shows the SDK's alert: install and upgrade offer a button that asks the messenger to install,
 	// other errors a Close button; the silent attempt shows none.
 	[Theory]
@@ -215,6 +230,21 @@ public class TangoTests : GameTest
 			Assert.Contains("sub1(tango) sub2(" + tracked + ")", Log);
 		Assert.Equal(kind == "challenge" ? true : null, answered);
 		Assert.Empty(Exceptions);
+	}
+
+	// A second challenge message while the first awaits its answer is refused; the first still gets its answer.
+	[Fact]
+	public void ASecondChallengeMessageWaitsForTheFirst()
+	{
+		SignedIn();
+		Challenge ch = Challenge.CreateChallengeWithPlayer(T._friends[0], "p");
+		bool? first = null, second = null;
+		T.SendChallengeMessage(ch, ok => first = ok);
+		T.SendChallengeMessage(ch, ok => second = ok);
+		RunSeconds(0.5f);
+
+		Assert.Equal((true, false), (first, second));
+		Assert.Single(Sent);
 	}
 
 	// Every send is refused, and nothing goes out, without a sign-in and, signed in, until the profile has come.
