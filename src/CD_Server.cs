@@ -234,6 +234,9 @@ public class CDServer : MonoBehaviour
                         success = true;
                         ConsoleLog.instance.AddMessage("ChallengeSaveCor: successfully saved challenge and got returned challenge from the server.", true);
 
+                        //a null challenge asked for a new one: keep the one the server made
+                        if (ch == null)
+                            ch = tempChallenge;
                         ch.gameId = tempChallenge.gameId;
                         ch.state = tempChallenge.state;
                         ch.updatedDate = tempChallenge.updatedDate;
@@ -320,7 +323,7 @@ public class CDServer : MonoBehaviour
         {
             if (!string.IsNullOrEmpty(post.text))
             {
-                if (post.text == "1")
+                if (post.text == "1" || post.text.Length < 30)
                 {
                     errorMsg = "ChallengeGetListCor: got bad response code: " + post.text;
                 }
@@ -557,18 +560,24 @@ public class CDServer : MonoBehaviour
         {
             ConsoleLog.instance.AddMessage("log upload failed: " + post.error, true);
             yield return new WaitForSeconds(60);
-            UploadLogDump(msg, isError);
+            StartCoroutine(UploadLogDumpCor(msg, isError));
         }
     }
 
     #region Profile Pic Code
     public void UnloadAllProfilePics()
     {
+        if (profilePics == null)
+            return;
+
         foreach (KeyValuePair<string, tk2dSpriteFromTexture> entry in profilePics)
         {
-            entry.Value.Clear();
+            if (entry.Value != null)
+                entry.Value.Clear();
         }
         profilePics.Clear();
+        scaleMods.Clear();
+        profilePicUses.Clear();
     }
 
     public delegate void CallBack();
@@ -606,7 +615,7 @@ public class CDServer : MonoBehaviour
             usesData._spriteFromTexture = spriteFromTexture;
 
             //load texture
-            StartCoroutine(LoadProfilePicCor(url, spriteFromTexture, callBack, width, height));
+            StartCoroutine(LoadProfilePicCor(url, spriteFromTexture, null, width, height));
             StartCoroutine(UseLoadedProfilePicCor(url, sprite, callBack, width, height));
         }
     }

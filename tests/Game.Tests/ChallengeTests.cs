@@ -320,6 +320,23 @@ public class ChallengeTests : GameTest
 		Assert.Empty(Exceptions);
 	}
 
+	// A save of no challenge asks for a new game; the backend's answer (here the one to a first round) is taken.
+	[Fact]
+	public void ASaveOfNoChallengeTakesTheNewGame()
+	{
+		StartServer();
+		string made = null;
+		using var relay = new Relay(Server.Port, (p, n, real) => p != "/challenge/update" ? real : n == 1 ? made = real : made);
+		Play("a");
+		CDServer.instance.ChallengeSave(Challenge.CreateChallengeWithPlayer(Tango.instance._friends.Single(), "CoinPattern_spread1"));
+		Wait(() => relay.Requests("/challenge/update") == 1);
+		CDServer.instance.ChallengeSave(null);
+		Wait(() => relay.Requests("/challenge/update") == 2);
+		RunSeconds(1f);
+
+		Assert.Empty(Exceptions);
+	}
+
 	// Bob's finished challenge, seeded through the game's own save as Ann's round, in his list.
 	Challenge Finished(int annScore, int bobScore)
 	{

@@ -250,6 +250,24 @@ public class ReportingTests : GameTest
 		Assert.Equal(0, pics.childCount);
 	}
 
+	// All pictures can be unloaded, before any was loaded too; a picture asked for again afterwards is loaded again.
+	[Fact]
+	public void AllProfilePicsCanBeUnloadedAndLoadedAgain()
+	{
+		StartServer();
+		Boot();
+		CDServer.instance.UnloadAllProfilePics();
+		CDServer.instance.LoadProfilePic(Pic, Sprite("a"), null, 64f, 64f);
+		RunSeconds(2f);
+
+		CDServer.instance.UnloadAllProfilePics();
+		tk2dSpriteFromTexture b = Sprite("b");
+		CDServer.instance.LoadProfilePic(Pic, b, null, 32f, 32f);
+		RunSeconds(2f);
+		Assert.Equal(new Vector3(1f, 2f, 1f), b.GetComponent<tk2dSprite>().scale);
+		Assert.Empty(Exceptions);
+	}
+
 	// The console log keeps the last 200 messages; the dump puts the size notes and the client info before them and
 	// cuts the messages to 50000 bytes (2 a character).
 	[Fact]
