@@ -29,6 +29,7 @@ public class ChallengeScreen : FCScrollableRefreshableWindow {
     public static ChallengeScreen instance;
 
     public bool _challengeDataLoaded;
+    private Challenge[] _loadedChallenges;
     private const float TITLE_UPPER_BUFFER = 20f;
     private const float TITLE_LOWER_BUFFER = 10f;
 
@@ -131,6 +132,12 @@ public class ChallengeScreen : FCScrollableRefreshableWindow {
 
     protected override void OnDataLoaded() {
         ConsoleLog.instance.AddMessage("---- challenge data loaded for ChallengeScreen");
+        // A list whose challenges changed is laid out again even with the same number of them, so the
+        // rows, the cached lists and the friend selector's buttons follow it.
+        Challenge[] challenges = CDServer.instance._challenges;
+        for( int i = 0; _numItems > 0 && challenges != null && i < challenges.Length && i < _loadedChallenges.Length; i++ ) {
+            if( challenges[i].hash != _loadedChallenges[i].hash ) _numItems = 0;
+        }
         base.OnDataLoaded();
     }
 
@@ -145,6 +152,7 @@ public class ChallengeScreen : FCScrollableRefreshableWindow {
 
     protected override float LoadCustomData( float contentSize ) {
         Challenge[] challenges = CDServer.instance._challenges;
+        _loadedChallenges = challenges;
 
         // Null means nothing has been received yet; an empty array means the list arrived and has
         // no challenges, so only then is the friend selector told the data is loaded.

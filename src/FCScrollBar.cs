@@ -40,7 +40,7 @@ public class FCScrollBar : MonoBehaviour
     // content 800 give 200*0.25-4 = 46.
     this._thumbLength = (float) ((double) height * ((double) height / (double) contentLength) - 4.0);
     this._bg.dimensions = (Vector2) new Vector3(this._bg.dimensions.x, height);
-    this._thumb.dimensions = new Vector2(this._thumb.dimensions.x - 4f, this._thumbLength);
+    this._thumb.dimensions = new Vector2(this._bg.dimensions.x - 4f, this._thumbLength);
   }
 
   public void Hide()
@@ -86,6 +86,6 @@ public class FCScrollBar : MonoBehaviour
   {
     float num = Mathf.Clamp01(this._scrollableArea.Value - this._refreshPercent);
     float f = (double) this._refreshPercent == 1.0 ? 0.0f : num * (float) (1.0 / (1.0 - (double) this._refreshPercent));
-    this._thumb.transform.localPosition = new Vector3(0.0f, this._bg.transform.localPosition.y - f * (this._scrollBarLength - this._thumbLength), -3f);
+    this._thumb.transform.localPosition = new Vector3(0.0f, this._bg.transform.localPosition.y - f * (this._scrollBarLength - this._thumbLength - 4f) - 2f, -3f);
   }
 }

@@ -42,6 +42,7 @@ public class FCScrollableRefreshableWindow : FCWindowBase
             if(val < _valueToRefresh)
             {
                 //yes refresh
+                _loadingData = true;
                 _dragToRefresh.SetLoading(true, null);
                 GetData(true);
 
@@ -57,7 +58,7 @@ public class FCScrollableRefreshableWindow : FCWindowBase
         }
 
 		// While loading, a pull into the header is snapped back as well.
-		if(_loadingData)
+		else
 		{
 			if(val < _refreshPercent)
 			{
@@ -106,6 +107,7 @@ public class FCScrollableRefreshableWindow : FCWindowBase
 	{
 		OnDataLoaded();
 		_dragToRefresh.SetLoading(true, _msgBeforeRefresh);
+		_loadingData = true;
 		RegisterGetDataCallbacks();
 		GetData(true);
 	}
@@ -123,6 +125,7 @@ public class FCScrollableRefreshableWindow : FCWindowBase
         // When the item count is unchanged, the rows are kept and only the header is reset.
         if(_numItems > 0 && _numItems == GetCustomDataNumItems())
         {
+            _loadingData = false;
             _dragToRefresh.SetLoading(false, null);
             if(_scrollArea.Value < _refreshPercent)
             {

@@ -152,7 +152,9 @@ public class MainUi : MonoBehaviour
       _alertShowing = true;
 
       EtceteraAndroid.showAlert("Quit?", "Quit Farm Dozer?", "Quit", "Cancel");
-      // The handlers are added each time the prompt is shown and never removed here.
+      // Removed first, so each handler is added once however often the prompt is shown.
+      EtceteraAndroidManager.alertButtonClickedEvent -= AlertButtonClicked;
+      EtceteraAndroidManager.alertCancelledEvent -= AlertButtonCancelled;
       EtceteraAndroidManager.alertButtonClickedEvent += AlertButtonClicked;
       EtceteraAndroidManager.alertCancelledEvent += AlertButtonCancelled;
     }
@@ -541,17 +543,17 @@ public class MainUi : MonoBehaviour
       _cooldownOnOutOfCoins = 20;
       InputManagerBridge._instance.EndTouchesManually();
       ShowWindow(CCSceneManager.loadUIPrefab("UI/out of coins").GetComponent<FCWindowBase>(), 0, WindowAnchor.CENTER);
-    }
     
-    // The friend prompts below open even when the cooldown skipped the main window.
-    if (!Tango.instance._authenticated)
-    {
-      var connectToTango = ShowConnectToTango();
-      connectToTango.SwitchToAskFriendsForCoins();
-    }
-    else if (TangoHelper.CanAskForCoins())
-    {
-      ShowAskFriends();
+      // The friend prompts open only together with the main window.
+      if (!Tango.instance._authenticated)
+      {
+        var connectToTango = ShowConnectToTango();
+        connectToTango.SwitchToAskFriendsForCoins();
+      }
+      else if (TangoHelper.CanAskForCoins())
+      {
+        ShowAskFriends();
+      }
     }
 
     CDServer.instance.UploadUserEvent(new TrackingEvent(TrackingEventCategory.dialog){sub1 = TrackingEventSub1.out_of_coins, cnt=1});

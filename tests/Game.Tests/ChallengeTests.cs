@@ -235,6 +235,31 @@ public class ChallengeTests : GameTest
 		Assert.Empty(Exceptions);
 	}
 
+	// A friend whose turn it is can't be challenged; once the backend has Bob's round, a pull of Ann's friend selector
+	// frees him, though her list holds as many challenges as before.
+	[Fact]
+	public void AFinishedChallengeFreesTheFriendOnRefresh()
+	{
+		StartServer();
+		Play("a");
+		var mine = new Challenge { gameId = "new", snId = "idA", otherSnId = "idB", yourScore = 12, otherScore = -1, pattern = "CoinPattern_spread1" };
+		CDServer.instance.ChallengeSave(mine);
+		Wait(() => mine.gameId != "new");
+		Click(MainUi.instance._buttonChallenge);
+		Wait(() => FriendSelectorScreen.instance != null && Items<FriendSelectorScreenItem>(FriendSelectorScreen.instance).Any());
+		RunSeconds(1f);
+		FriendSelectorScreen selector = FriendSelectorScreen.instance;
+		Assert.Equal("button_grey", Items<FriendSelectorScreenItem>(selector).Single()._buttonGraphic.CurrentSpriteName);
+		CDServer.instance.ChallengeSave(new Challenge { gameId = mine.gameId, snId = "idB", otherSnId = "idA", yourScore = 20, otherScore = 12, pattern = mine.pattern });
+		RunSeconds(1f);
+		selector._scrollArea.Value = 0f;
+		Click(selector._scrollArea.backgroundUIItem);
+		RunSeconds(1f);
+		Assert.Equal(ChallengeState.finished, CDServer.instance._challenges.Single().State);
+		Assert.Equal("button_green", Items<FriendSelectorScreenItem>(selector).Single()._buttonGraphic.CurrentSpriteName);
+		Assert.Empty(Exceptions);
+	}
+
 	// A relay in front of the backend stand-in: counts the requests by path and lets the test change a challenge answer.
 	sealed class Relay : IDisposable
 	{

@@ -209,6 +209,39 @@ public class UiTests : GameTest
 		Assert.Empty(Exceptions);
 	}
 
+	// The challenge window's list pulled past its header and let go refreshes and is laid out again, its scroll bar's
+	// thumb as wide as before; while a refresh (or the one on opening) waits for its answer, a pull only snaps back to
+	// the list's top.
+	[Fact]
+	public void APulledListRefreshesOnceAndKeepsItsThumb()
+	{
+		StartServer();
+		Boot();
+		Assert.True(EngineHost.RunUntil(() => CDServer.instance._challenges != null, 10f));
+		Ui.ShowChallengeScreen();
+		RunSeconds(1f);
+		ChallengeScreen list = ChallengeScreen.instance;
+		float top = list._scrollArea.Value, width = list._scrollBar._thumb.dimensions.x;
+		float Pull()
+		{
+			list._scrollArea.Value = 0f;
+			Click(list._scrollArea.backgroundUIItem);
+			RunSeconds(1f);
+			return list._scrollArea.Value;
+		}
+		Assert.Equal(top, Pull());
+		Assert.Equal(width, list._scrollBar._thumb.dimensions.x);
+		Server.Stop();
+		Assert.Equal(0f, Pull());
+		Assert.Equal("Refreshing...", list._contentParent.GetComponentInChildren<DragToRefresh>()._text.text);
+		Assert.Equal(top, Pull());
+		Back();
+		Ui.ShowChallengeScreen();
+		RunSeconds(1f);
+		Assert.Equal(top, Pull());
+		Assert.Empty(Exceptions);
+	}
+
 	// While signed out the options show the connect button, which signs in and then hides; music and sound switch the
 	// player (the mode's music stops and starts again); feedback opens a mail; closing tracks the final settings; they
 	// are kept in the save and used at the next start.
