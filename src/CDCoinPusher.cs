@@ -141,13 +141,22 @@ public class CDCoinPusher : MonoBehaviour, IPausable
 		_bigPushPhase = 1;
 		//pass the fwd position by through animation curve
 		Vector3 tempV3 = Vector3.Lerp(_fwdPosition, _backPosition, _animCurve.Evaluate(_counter));
-		// Steps the counter forward until the curve position matches where the pusher already is,
-		// so phase 1 starts without a jump.
-		while(Vector3.Distance(tempV3, _rb.transform.position) > 0.01f)
+		// Steps the counter forward, over at most one pass of the curve, until the curve position
+		// matches where the pusher already is, so phase 1 starts without a jump; without a match
+		// within 0.01 the closest step is taken.
+		float best = _counter;
+		float bestDistance = Vector3.Distance(tempV3, _rb.transform.position);
+		while(_counter < 1f && Vector3.Distance(tempV3, _rb.transform.position) > 0.01f)
 		{
 			_counter += 0.01f;
 			tempV3 = Vector3.Lerp(_fwdPosition, _backPosition, _animCurve.Evaluate(_counter));
+			if(Vector3.Distance(tempV3, _rb.transform.position) < bestDistance)
+			{
+				best = _counter;
+				bestDistance = Vector3.Distance(tempV3, _rb.transform.position);
+			}
 		}
+		_counter = best;
 		
 		//wait for its former dest position
 		while(Vector3.Distance(_rb.transform.position, _fwdPosition) > 0.01f)

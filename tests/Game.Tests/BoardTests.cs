@@ -207,6 +207,14 @@ public class BoardTests : GameTest
 		Assert.Equal(fwd, pusher._fwdPosition);
 		Assert.Equal(0.25f, pusher._speed);
 		Assert.Equal(gems - 6, CDCoinBank.gems.getCoinCount());
+
+		// Less than 2 from the back the pull back is skipped; on a slope the counter's 0.01 steps pass the pusher's
+		// point, so the stroke starts from the closest step: no jump, and the push ends.
+		Assert.True(EngineHost.RunUntil(() => Vector3.Distance(t.position, pusher._backPosition) is > 0.5f and < 1.9f, 5f));
+		MainUi.instance.ButtonBigPushClicked();
+		float last = t.position.z, jump = 0f;
+		Assert.True(EngineHost.RunUntil(() => { jump = Mathf.Max(jump, Mathf.Abs(t.position.z - last)); last = t.position.z; return !pusher._bigPushing; }, 10f));
+		Assert.InRange(jump, 0f, 0.5f);
 		Assert.Empty(Exceptions);
 	}
 
