@@ -224,9 +224,11 @@ public class CDGameScene : MonoBehaviour, IPausable
 	//##########################################################################
 	public void startGameMode(GameMode gameMode, bool forceNewBoard=false)
 	{
-		// Any field setup still running from before is dropped by StopAllCoroutines below, so the
-		// guard flag has to be cleared here.
+		// Any field setup, wall mover or wall timer still running from before is dropped by
+		// StopAllCoroutines below, so their guard flags have to be cleared here.
 		_settingUpCoinField = false;
+		_wallsMoving = false;
+		_wallUpTimerRunning = false;
 		_mode = gameMode;
 		CoinDataManager.instance.clearActiveCoins();
 		PersistedData data = DataPersister.instance._data;

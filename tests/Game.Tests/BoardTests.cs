@@ -330,6 +330,24 @@ public class BoardTests : GameTest
 		Assert.Empty(Exceptions);
 	}
 
+	// After a new round that came while the walls rose, the next wall coin raises them again, and they fall on time.
+	[Fact]
+	public void TheWallsRiseAgainAfterANewRound()
+	{
+		Boot();
+		GameObject wall = CDGameScene.instance._lvlWall;
+		Enter("bank collector", OnBoard(CoinType.CoinWalls));
+		EngineHost.RunFrames(5);
+		CDGameScene.instance.startGameMode(CDGameScene.GameMode.Normal);
+		RunSeconds(1f);
+		Enter("bank collector", Coins.SpawnBonusCoinRandom(CoinType.CoinWalls));
+		RunSeconds(1f);
+		Assert.Equal((true, 0f), (wall.activeSelf, wall.transform.position.y));
+		RunSeconds(10f);
+		Assert.False(wall.activeSelf);
+		Assert.Empty(Exceptions);
+	}
+
 	// Banked, the shower drops 7 coins and the present 4 bonus coins.
 	[Theory]
 	[InlineData(CoinType.CoinShower, 7)]
