@@ -61,7 +61,7 @@ public class ExperienceManager
 					}
 				);
 			}
-			else if( _currentLevel > 3 )
+			if( _currentLevel > 3 )
 			{
 				EtceteraAndroid.askForReview( 0, 0, 12, "You're doing great!", "Would you like to rate Farm Dozer in the App Store?", false );
 			}
@@ -75,7 +75,8 @@ public class ExperienceManager
 	public virtual void SetLevel( int level )
 	{
 		_currentLevel = level;
-		_xpForNextLevel = (float)_xpPerLevel[_currentLevel];
+		// Levels past the table's last row need that row's experience.
+		_xpForNextLevel = (float)_xpPerLevel[System.Math.Min( _currentLevel, _xpPerLevel.Count - 1 )];
 
 		OnLevelChanged();
 

@@ -275,6 +275,22 @@ public class ProgressTests : GameTest
 		Assert.Equal(level + "", MainUi.instance._gameModeNormal._experience._level.text);
 	}
 
+	// Each level-up from level 4 on asks for a review (the store's prompt decides when it shows); past the table's last
+	// level (100) each level needs the last row's 1010 XP.
+	[Fact]
+	public void HighLevelsAskForAReviewAndGoOnPastTheTable()
+	{
+		Boot();
+		foreach (float xp in new[] { 20f, 30f }) Xp.AddExperience(xp);
+		Assert.Empty(EtceteraAndroid.ReviewRequests);
+		Xp.AddExperience(40f);
+		Assert.Equal((4, "You're doing great!"), (Xp._currentLevel, Assert.Single(EtceteraAndroid.ReviewRequests).Title));
+		Xp.SetLevel(100);
+		foreach (float xp in new[] { 1010f, 1010f }) Xp.AddExperience(xp);
+		Assert.Equal((102, 0f, 1010f), (Xp._currentLevel, Xp._currentXp, Xp._xpForNextLevel));
+		Assert.Empty(Exceptions);
+	}
+
 	// Sharing gives the gem when all friends are checked (fewer than 5) or at least 5 are; "Get Friend" rows don't
 	// count. Otherwise the generic window says why, and nothing is given or sent.
 	[Theory]
