@@ -22,6 +22,7 @@ public class Upgrade
   public Upgrade(UpgradeType type)
   {
     _type = type;
+    Reset();
   }
   /// <summary>
   /// Replaces only the lists; _currentLevel and _maxLevel are kept, so levels survive a tuning

@@ -260,6 +260,10 @@ public class ProgressTests : GameTest
 		Xp.ReadTuningData("0,0\n# c\n1,20\n3,40\n4,50\n");
 		Assert.Equal(new[] { 0f, 20f, 40f, 50f }, Xp._xpPerLevel);
 		Assert.Contains("got level 3 but have 2 entries", Log);
+
+		// A fresh system reads its table before the prize-drop table has filled the prize upgrade (which it leaves alone).
+		new UpgradeSystem().ReadTuningData("CoinWallDuration,1,4,12,7,Walls stay up\n");
+		Assert.Equal((1, 0), (Up(UpgradeType.CoinWallDuration)._power.Count, Up(UpgradeType.PrizeSpawnChance)._power.Count));
 	}
 
 	// Level 1 needs 20 XP: short of it the level stays, at or past it the level rises and the rest is carried.
