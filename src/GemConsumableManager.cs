@@ -127,6 +127,13 @@ public class GemConsumableManager : MonoBehaviour, IPausable
 		CDCoinBank.gems.balanceCoinCountUntilBottom( 0 );
 	}
 	
+	void OnDestroy()
+	{
+		// The gems bank is static and outlives this manager and its text.
+		if( CDCoinBank.gems != null )
+			CDCoinBank.gems._onBalanceChangedCallback -= HandleGemsUpdated;
+	}
+	
 	void UpdateCost( GameObject button_go, int cost )
 	{
 		GameObject buy_go = GameObject.Find( button_go.name + "/button_buy" );
