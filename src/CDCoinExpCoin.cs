@@ -44,14 +44,14 @@ public class CDCoinExpCoin : Coin
         }
 
         // Weighted pick. For example, weights 50, 30 and 20 give ranges of 0 to 50, 50 to 80 and
-        // 80 to 100. If every weight is zero, result stays 3 (Count), SetData matches no case, and
-        // _exp stays 0.
+        // 80 to 100, the last range taking the random value's inclusive top as well. If every
+        // weight is zero, result stays 3 (Count), SetData matches no case, and _exp stays 0.
         float rand = Random.value*total;
         float sum = 0;
         int result = chances.Length;
         for( int i = 0; i < chances.Length; i++ ) {
             sum += chances[i];
-            if( sum > rand ) {
+            if( sum > rand || ( total > 0 && sum >= total ) ) {
                 result = i;
                 break;
             }

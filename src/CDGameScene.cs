@@ -863,8 +863,8 @@ public class CDGameScene : MonoBehaviour, IPausable
 				{
 					// Time left until the bank is full, counted from the refill start; with 3
 					// coins missing at 120 seconds each and 100 seconds already gone, this gives
-					// 4*120-100 = 380 seconds.
-					secondsUntilRefill = (regainableCoins+1)*regenrateInSec-secondsInBackground;
+					// 3*120-100 = 260 seconds.
+					secondsUntilRefill = regainableCoins*regenrateInSec-secondsInBackground;
 				}
 			}
 		}
@@ -918,7 +918,9 @@ public class CDGameScene : MonoBehaviour, IPausable
 													message, "coinRefill");
 				
 				// The handler removes itself when it runs, so it is added again with each
-				// scheduled reminder.
+				// scheduled reminder; one still added from a reminder cancelled before it ran is
+				// removed first.
+				EtceteraAndroidManager.notificationReceivedEvent -= OpenAppFromScheduleMessage;
 				EtceteraAndroidManager.notificationReceivedEvent += OpenAppFromScheduleMessage;
 				
 				if(DataPersister.instance._data != null)

@@ -181,19 +181,21 @@ public class CDPinata : MonoBehaviour, IPausable, ITouchable3d{
     }
     
     /// <summary>
-    /// Exit sequence. The body of the if runs at most once, so the pinata gets a single one-frame
-    /// step and is then hidden.
+    /// Exit sequence. The pinata slides up frame by frame until it is back at the top, and is then
+    /// hidden; an activation on the way up takes over instead.
     /// </summary>
     private IEnumerator runOutPinata(){
 		_movingDir = -1;
 		_lifeTime = 0;
         AudioPlayer.instance.PlayRandomSound(1, AudioPlayer.SoundType.pinata_up, 0, 0);
-		// _lifeTime was just set to 0, so only the hanging position decides whether the step runs.
-		if (_hangingPosition > 0 && _lifeTime <= 0) {
+		// _lifeTime was just set to 0, so the steps run until the top unless an activation adds time.
+		while (_hangingPosition > 0 && _lifeTime <= 0) {
 			_currentPinata._pinataHandle.transform.localPosition = new Vector3(0, -_hangingDepth * _hangingPosition, 0);
 			_hangingPosition -= Time.deltaTime * _fallTime;
 			yield return 0;
 		}
+		// An activation on the way up has started runInPinata, which now moves the pinata.
+		if (_isActive) yield break;
 		_movingDir = 0;
 		_pinataObject.SetActive(false);
         _currentPinata.gameObject.SetActive(false);

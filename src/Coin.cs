@@ -222,7 +222,7 @@ public class Coin : MonoBehaviour, IPausable
 
     protected void OnCollisionEnter(Collision collision)
     {
-        Coin coin = collider.gameObject.GetComponent<Coin>();
+        Coin coin = collision.gameObject.GetComponent<Coin>();
         if( ( coin != null) && ( collision != null ) ){
             float vel = collision.relativeVelocity.sqrMagnitude;
             // The threshold is compared to the squared speed, so 3 means a speed of about 1.73.

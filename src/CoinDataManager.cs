@@ -342,7 +342,8 @@ public class CoinDataManager : MonoBehaviour, IPausable
 				yield return 1;
 			}
 			
-			_coinsRemaining++;
+			// Recharges still pending from before a SetCoinsRemaining stop at the maximum.
+			_coinsRemaining = Math.Min(_COINS_REMAINING_MAX, _coinsRemaining + 1);
 			MainUi.instance.SetCoinsRemaining(_coinsRemaining);
 		}
 	}

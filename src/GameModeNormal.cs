@@ -191,6 +191,8 @@ public class GameModeNormal : GameModeBase
 
 		else
 		{
+			// At the cap the timer stays at zero, so the first coin spent waits a full interval.
+			_timerCoinRecharge = 0;
 			if ( _coinBankUi._txtTimer.gameObject.activeSelf )
 			{
 				_coinBankUi._txtTimer.gameObject.SetActive(false);

@@ -184,7 +184,7 @@ public class GemConsumableManager : MonoBehaviour, IPausable
 				if( _currentConsumableOption != Consumable.NONE ) {
 					hideCurrentConsumable();
 					//reset the timer
-					timer = UnityEngine.Random.Range( TIME_BETWEEN_MIN, TIME_BETWEEN_MAX ) * 30;
+					timer = UnityEngine.Random.Range( TIME_BETWEEN_MIN, TIME_BETWEEN_MAX + 1 ) * 30;
 					overrideLock = false;
 				}
 				else {

@@ -85,6 +85,8 @@ public class Upgrade
   }
   public void BuyUpgrade(bool purchaseSuccessful = true)
   {
+    if (!purchaseSuccessful) return;
+    _currentLevel++;
     if (_onUpgraded != null) _onUpgraded(this);
   }
 

@@ -20,7 +20,7 @@ public class UpgradeCoinShower : UpgradePowerBase
   /// </summary>
   public override void ParseUpgradePower(string[] data)
   {
-    _coinTypeSpawnChances = new float[data.Length - 4];
+    _coinTypeSpawnChances = new float[data.Length - 5];
     for (int i = 3; i < (data.Length-2); i++)
       _coinTypeSpawnChances[i-3] = float.Parse(data[i]);
   }

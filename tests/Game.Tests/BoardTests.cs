@@ -377,7 +377,7 @@ public class BoardTests : GameTest
 		int board = Coins._gameCoins.Count;
 		for (int i = 0; i < 3; i++) { Touch(pinata._collider1.transform.position); EngineHost.Step(); }
 		Assert.Equal(board + 2 + 4, Coins._gameCoins.Count);
-		RunSeconds(1f);
+		RunSeconds(1.5f);
 		Assert.False(pinata.gameObject.activeSelf);
 		Assert.Empty(Exceptions);
 	}
@@ -432,7 +432,7 @@ public class BoardTests : GameTest
 		Assert.Equal(connected, Tango.instance._authenticated);
 		Bank.ResetBank();
 		Bank.balanceCoinCountUntilBottom(max - 2);
-		RunSeconds(120f);
+		RunSeconds(121f);
 		Assert.Equal(max - 1, Bank.getCoinCount());
 		Assert.Equal(max - 1, NewestSave().numCoinsModeNormal);
 		RunSeconds(240f);
@@ -466,7 +466,7 @@ public class BoardTests : GameTest
 		EngineHost.ApplicationPause(true);
 		PersistedData data = DataPersister.instance._data;
 		EtceteraAndroid.Notification note = Assert.Single(EtceteraAndroid.Notifications);
-		Assert.Equal((data.etceteraNotifIDofflineCoinRefill, 720L), (note.Id, note.SecondsFromNow));
+		Assert.Equal((data.etceteraNotifIDofflineCoinRefill, 600L), (note.Id, note.SecondsFromNow));
 
 		data.timeForBeginCoinRefillOffline = DateTime.UtcNow.AddSeconds(-250);
 		EngineHost.ApplicationPause(false);
@@ -483,11 +483,11 @@ public class BoardTests : GameTest
 	}
 
 	// The offline arithmetic: coins = floor(seconds away / 120), capped at what is missing from 25; the time until the
-	// bank is full is (missing + 1) * 120 - seconds away.
+	// bank is full is missing * 120 - seconds away.
 	[Theory]
-	[InlineData(500, 20, 4, 220)]
-	[InlineData(100, 22, 0, 380)]
-	[InlineData(10000, 20, 5, -9280)]
+	[InlineData(500, 20, 4, 100)]
+	[InlineData(100, 22, 0, 260)]
+	[InlineData(10000, 20, 5, -9400)]
 	[InlineData(500, 25, 0, 0)]
 	public void OfflineRegenArithmetic(int secondsAway, int bank, int coins, int secondsUntilRefill)
 	{
