@@ -127,6 +127,13 @@ public class GemConsumableManager : MonoBehaviour, IPausable
 		CDCoinBank.gems.balanceCoinCountUntilBottom( 0 );
 	}
 	
+	void OnDestroy()
+	{
+		// The gems bank is static and outlives this manager and its text.
+		if( CDCoinBank.gems != null )
+			CDCoinBank.gems._onBalanceChangedCallback -= HandleGemsUpdated;
+	}
+	
 	void UpdateCost( GameObject button_go, int cost )
 	{
 		GameObject buy_go = GameObject.Find( button_go.name + "/button_buy" );
@@ -177,7 +184,7 @@ public class GemConsumableManager : MonoBehaviour, IPausable
 				if( _currentConsumableOption != Consumable.NONE ) {
 					hideCurrentConsumable();
 					//reset the timer
-					timer = UnityEngine.Random.Range( TIME_BETWEEN_MIN, TIME_BETWEEN_MAX ) * 30;
+					timer = UnityEngine.Random.Range( TIME_BETWEEN_MIN, TIME_BETWEEN_MAX + 1 ) * 30;
 					overrideLock = false;
 				}
 				else {

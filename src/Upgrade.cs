@@ -22,6 +22,7 @@ public class Upgrade
   public Upgrade(UpgradeType type)
   {
     _type = type;
+    Reset();
   }
   /// <summary>
   /// Replaces only the lists; _currentLevel and _maxLevel are kept, so levels survive a tuning
@@ -84,6 +85,8 @@ public class Upgrade
   }
   public void BuyUpgrade(bool purchaseSuccessful = true)
   {
+    if (!purchaseSuccessful) return;
+    _currentLevel++;
     if (_onUpgraded != null) _onUpgraded(this);
   }
 

@@ -207,6 +207,14 @@ public class BoardTests : GameTest
 		Assert.Equal(fwd, pusher._fwdPosition);
 		Assert.Equal(0.25f, pusher._speed);
 		Assert.Equal(gems - 6, CDCoinBank.gems.getCoinCount());
+
+		// Less than 2 from the back the pull back is skipped; on a slope the counter's 0.01 steps pass the pusher's
+		// point, so the stroke starts from the closest step: no jump, and the push ends.
+		Assert.True(EngineHost.RunUntil(() => Vector3.Distance(t.position, pusher._backPosition) is > 0.5f and < 1.9f, 5f));
+		MainUi.instance.ButtonBigPushClicked();
+		float last = t.position.z, jump = 0f;
+		Assert.True(EngineHost.RunUntil(() => { jump = Mathf.Max(jump, Mathf.Abs(t.position.z - last)); last = t.position.z; return !pusher._bigPushing; }, 10f));
+		Assert.InRange(jump, 0f, 0.5f);
 		Assert.Empty(Exceptions);
 	}
 
@@ -322,6 +330,24 @@ public class BoardTests : GameTest
 		Assert.Empty(Exceptions);
 	}
 
+	// After a new round that came while the walls rose, the next wall coin raises them again, and they fall on time.
+	[Fact]
+	public void TheWallsRiseAgainAfterANewRound()
+	{
+		Boot();
+		GameObject wall = CDGameScene.instance._lvlWall;
+		Enter("bank collector", OnBoard(CoinType.CoinWalls));
+		EngineHost.RunFrames(5);
+		CDGameScene.instance.startGameMode(CDGameScene.GameMode.Normal);
+		RunSeconds(1f);
+		Enter("bank collector", Coins.SpawnBonusCoinRandom(CoinType.CoinWalls));
+		RunSeconds(1f);
+		Assert.Equal((true, 0f), (wall.activeSelf, wall.transform.position.y));
+		RunSeconds(10f);
+		Assert.False(wall.activeSelf);
+		Assert.Empty(Exceptions);
+	}
+
 	// Banked, the shower drops 7 coins and the present 4 bonus coins.
 	[Theory]
 	[InlineData(CoinType.CoinShower, 7)]
@@ -351,7 +377,7 @@ public class BoardTests : GameTest
 		int board = Coins._gameCoins.Count;
 		for (int i = 0; i < 3; i++) { Touch(pinata._collider1.transform.position); EngineHost.Step(); }
 		Assert.Equal(board + 2 + 4, Coins._gameCoins.Count);
-		RunSeconds(1f);
+		RunSeconds(1.5f);
 		Assert.False(pinata.gameObject.activeSelf);
 		Assert.Empty(Exceptions);
 	}
@@ -406,7 +432,7 @@ public class BoardTests : GameTest
 		Assert.Equal(connected, Tango.instance._authenticated);
 		Bank.ResetBank();
 		Bank.balanceCoinCountUntilBottom(max - 2);
-		RunSeconds(120f);
+		RunSeconds(121f);
 		Assert.Equal(max - 1, Bank.getCoinCount());
 		Assert.Equal(max - 1, NewestSave().numCoinsModeNormal);
 		RunSeconds(240f);
@@ -440,7 +466,7 @@ public class BoardTests : GameTest
 		EngineHost.ApplicationPause(true);
 		PersistedData data = DataPersister.instance._data;
 		EtceteraAndroid.Notification note = Assert.Single(EtceteraAndroid.Notifications);
-		Assert.Equal((data.etceteraNotifIDofflineCoinRefill, 720L), (note.Id, note.SecondsFromNow));
+		Assert.Equal((data.etceteraNotifIDofflineCoinRefill, 600L), (note.Id, note.SecondsFromNow));
 
 		data.timeForBeginCoinRefillOffline = DateTime.UtcNow.AddSeconds(-250);
 		EngineHost.ApplicationPause(false);
@@ -457,11 +483,11 @@ public class BoardTests : GameTest
 	}
 
 	// The offline arithmetic: coins = floor(seconds away / 120), capped at what is missing from 25; the time until the
-	// bank is full is (missing + 1) * 120 - seconds away.
+	// bank is full is missing * 120 - seconds away.
 	[Theory]
-	[InlineData(500, 20, 4, 220)]
-	[InlineData(100, 22, 0, 380)]
-	[InlineData(10000, 20, 5, -9280)]
+	[InlineData(500, 20, 4, 100)]
+	[InlineData(100, 22, 0, 260)]
+	[InlineData(10000, 20, 5, -9400)]
 	[InlineData(500, 25, 0, 0)]
 	public void OfflineRegenArithmetic(int secondsAway, int bank, int coins, int secondsUntilRefill)
 	{

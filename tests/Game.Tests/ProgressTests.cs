@@ -274,6 +274,10 @@ public class ProgressTests : GameTest
 		Xp.ReadTuningData("0,0\n# c\n1,20\n3,40\n4,50\n");
 		Assert.Equal(new[] { 0f, 20f, 40f, 50f }, Xp._xpPerLevel);
 		Assert.Contains("got level 3 but have 2 entries", Log);
+
+		// A fresh system reads its table before the prize-drop table has filled the prize upgrade (which it leaves alone).
+		new UpgradeSystem().ReadTuningData("CoinWallDuration,1,4,12,7,Walls stay up\n");
+		Assert.Equal((1, 0), (Up(UpgradeType.CoinWallDuration)._power.Count, Up(UpgradeType.PrizeSpawnChance)._power.Count));
 	}
 
 	// Level 1 needs 20 XP: short of it the level stays, at or past it the level rises and the rest is carried.
@@ -287,6 +291,22 @@ public class ProgressTests : GameTest
 		Xp.AddExperience(xp);
 		Assert.Equal((level, carried), (Xp._currentLevel, Xp._currentXp));
 		Assert.Equal(level + "", MainUi.instance._gameModeNormal._experience._level.text);
+	}
+
+	// Each level-up from level 4 on asks for a review (the store's prompt decides when it shows); past the table's last
+	// level (100) each level needs the last row's 1010 XP.
+	[Fact]
+	public void HighLevelsAskForAReviewAndGoOnPastTheTable()
+	{
+		Boot();
+		foreach (float xp in new[] { 20f, 30f }) Xp.AddExperience(xp);
+		Assert.Empty(EtceteraAndroid.ReviewRequests);
+		Xp.AddExperience(40f);
+		Assert.Equal((4, "You're doing great!"), (Xp._currentLevel, Assert.Single(EtceteraAndroid.ReviewRequests).Title));
+		Xp.SetLevel(100);
+		foreach (float xp in new[] { 1010f, 1010f }) Xp.AddExperience(xp);
+		Assert.Equal((102, 0f, 1010f), (Xp._currentLevel, Xp._currentXp, Xp._xpForNextLevel));
+		Assert.Empty(Exceptions);
 	}
 
 	// Sharing gives the gem when all friends are checked (fewer than 5) or at least 5 are; "Get Friend" rows don't
