@@ -150,10 +150,11 @@ public class CDCoinPusher : MonoBehaviour, IPausable
 		{
 			_counter += 0.01f;
 			tempV3 = Vector3.Lerp(_fwdPosition, _backPosition, _animCurve.Evaluate(_counter));
-			if(Vector3.Distance(tempV3, _rb.transform.position) < bestDistance)
+			float distance = Vector3.Distance(tempV3, _rb.transform.position);
+			if(distance < bestDistance)
 			{
 				best = _counter;
-				bestDistance = Vector3.Distance(tempV3, _rb.transform.position);
+				bestDistance = distance;
 			}
 		}
 		_counter = best;

@@ -85,9 +85,7 @@ public class Upgrade
   }
   public void BuyUpgrade(bool purchaseSuccessful = true)
   {
-    if (!purchaseSuccessful) return;
-    _currentLevel++;
-    if (_onUpgraded != null) _onUpgraded(this);
+    if (purchaseSuccessful) DoUpgrade();
   }
 
   public override string ToString()
