@@ -221,9 +221,9 @@ public class CoinDataManager : MonoBehaviour, IPausable
 			if((int)CoinType.Prize <= (int)type)
 			{
                 // fetch decimalCoinType = _extraValue - 0.5f; prizeBucket = decimalCoinType%100; variantType = (decimalCoinType-bucketType)/100;
-                int prizeColas = (int)(coinBinary[i]._extraValue - 0.5f) % 100;
+                int prizeSetId = (int)(coinBinary[i]._extraValue - 0.5f) % 100;
                 int variant = (int)((coinBinary[i]._extraValue - 0.5f) / 100);
-                coin = PrizeCollectionManager.instance.Create(prizeColas, variant, true, false);
+                coin = PrizeCollectionManager.instance.Create(prizeSetId, variant, true, false);
 			}
 			else
 			{
@@ -455,9 +455,9 @@ public class CoinDataManager : MonoBehaviour, IPausable
 			// type's total stays constant.
 			if(pool.Count > 0)
 			{
-				Coin coin2 = pool.Dequeue();
-				ConsoleLog.instance.AddMessage("destroying: " + coin2.name);
-				Destroy(coin2.gameObject);
+				Coin pooledCoin = pool.Dequeue();
+				ConsoleLog.instance.AddMessage("destroying: " + pooledCoin.name);
+				Destroy(pooledCoin.gameObject);
 			}
 			EnableCoin(coin);
 			_gameCoins.Add(coin);
