@@ -41,7 +41,7 @@ public class CDCoinPusher : MonoBehaviour, IPausable
 	void Awake()
 	{
 		instance = this;
-		PauseManager.m_instance.AddObject(this as IPausable);
+		PauseManager.m_instance.AddObject(this);
 		// If no collider was wired in the scene, a kinematic, gravity-free body and box collider
 		// are added to the object named "pusher" at runtime.
 		if(_collider == null)

@@ -60,7 +60,7 @@ public class CDCoinSpawnTouchManager : MonoBehaviour, ITouchable3d
         if (Time.time >= _timeUntilNextAllowedDrop)
 		{
 			SpawnCoinFromTouch(hit.point, _spawnHeightOffset);
-			_timeUntilNextAllowedDrop = Time.time + (CDGameScene.instance._coinSpawnDelay * 1f);
+			_timeUntilNextAllowedDrop = Time.time + CDGameScene.instance._coinSpawnDelay;
 		}
 	}
 	

@@ -667,7 +667,7 @@ public class CDGameScene : MonoBehaviour, IPausable
 			_fpsMinValue = float.MaxValue;
 		}
 		
-		_lvlBarnAssetRight.transform.Rotate(new Vector3(0,(float)(Mathf.Sin(Time.realtimeSinceStartup))));
+		_lvlBarnAssetRight.transform.Rotate(new Vector3(0,Mathf.Sin(Time.realtimeSinceStartup)));
 		_lvlWindmillWheel.transform.Rotate(new Vector3(0,0,-60)*Time.deltaTime);
 		
 		if (_mode == GameMode.Challenge)

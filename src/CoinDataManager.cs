@@ -93,7 +93,7 @@ public class CoinDataManager : MonoBehaviour, IPausable
 	void Awake()
 	{
 		instance = this;
-		PauseManager.m_instance.AddObject(this as IPausable);
+		PauseManager.m_instance.AddObject(this);
 	}
 	
 	void Start()
@@ -218,7 +218,7 @@ public class CoinDataManager : MonoBehaviour, IPausable
 		for(int i = 0; i < coinBinary.Length; i++)
 		{
 			type = (CoinType)(int)coinBinary[i]._type;
-			if((int)CoinType.Prize <= (int)type)
+			if(CoinType.Prize <= type)
 			{
                 // fetch decimalCoinType = _extraValue - 0.5f; prizeBucket = decimalCoinType%100; variantType = (decimalCoinType-bucketType)/100;
                 int prizeSetId = (int)(coinBinary[i]._extraValue - 0.5f) % 100;

@@ -69,14 +69,14 @@ public class ExperienceManager
 			PrizeCollectionManager.instance.UpdateShuffleBags();
 		}
 
-		_ui.SetBarPercent( _currentXp / (float)_xpForNextLevel );
+		_ui.SetBarPercent( _currentXp / _xpForNextLevel );
 	}
 
 	public virtual void SetLevel( int level )
 	{
 		_currentLevel = level;
 		// Levels past the table's last row need that row's experience.
-		_xpForNextLevel = (float)_xpPerLevel[System.Math.Min( _currentLevel, _xpPerLevel.Count - 1 )];
+		_xpForNextLevel = _xpPerLevel[System.Math.Min( _currentLevel, _xpPerLevel.Count - 1 )];
 
 		OnLevelChanged();
 

@@ -23,7 +23,7 @@ public class GameModeBase : MonoBehaviour
 		}
 		else
 		{
-			DataPersister.instance.AddOnDataLoadedCallback(new Action<PersistedData>(this.RestoreData));
+			DataPersister.instance.AddOnDataLoadedCallback(this.RestoreData);
 		}
 	}
 	protected virtual void RestoreData(PersistedData data)
