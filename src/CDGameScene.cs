@@ -281,10 +281,10 @@ public class CDGameScene : MonoBehaviour, IPausable
 			// Each saved coin takes 14 consecutive floats, so coin i starts at offset i*14; 28
 			// floats give 2 coins, and a trailing partial record of fewer than 14 floats is
 			// dropped by the integer division.
-			SCoinBinary[] coinToCreate = new SCoinBinary[values.Length/14];
+			SCoinBinary[] coinToCreate = new SCoinBinary[values.Length/SCoinBinary.COIN_PROPERTY_COUNT];
 			for(int i=0; i<coinToCreate.Length; i++)
 			{
-				coinToCreate[i] = new SCoinBinary(values, i*14);
+				coinToCreate[i] = new SCoinBinary(values, i*SCoinBinary.COIN_PROPERTY_COUNT);
 			}
 			
 			CoinDataManager.instance.createCoinsFromCoinBinary(ref coinToCreate);

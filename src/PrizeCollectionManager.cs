@@ -164,7 +164,7 @@ public class PrizeCollectionManager
 		ConsoleLog.instance.AddMessage( "added prize to inventory: " + prize._set._name + ", " + prize._id );
         // Set id and prize id are not range-checked; values outside 0 to 7 and 0 to 3 go to
         // another slot or throw.
-        _prizeInventory[ ( prize._set._prizeId * 4) + prize._id ]++;
+        _prizeInventory[ ( prize._set._prizeId * NUM_PRIZES_IN_SET) + prize._id ]++;
     }
 	
 	public int[] GetPrizeCountsByPrizeSetID( int setID )
@@ -255,7 +255,7 @@ public class PrizeCollectionManager
     {
         UpgradePrizeSpawnChance upgrade = (UpgradeSystem.instance._upgrades[ UpgradeType.PrizeSpawnChance ].GetUpgradePower() ) as UpgradePrizeSpawnChance;
         _bagOfPrizes = new URandom.ShuffleBagCollection<int>( NUM_PRIZE_SETS );
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < NUM_PRIZE_SETS; i++)
         {
 			if ( upgrade._spawnChances[i] > 0 ) { //this if statement prevents '0 probability' prizes from being selected to do things like - 'push the bottle/can' when you actually only have gnomes + bottle/can
 	            ConsoleLog.instance.AddMessage("adding prize to shuffle bag: name(" + _prizeSets[i] + ") value(" + upgrade._spawnChances[i] + ")");
@@ -265,8 +265,8 @@ public class PrizeCollectionManager
 			}
         }
 		
-		_bagOfColors = new URandom.ShuffleBagCollection<int>( 4 );
-        for (int i = 0; i < 4; i++)//these *must* be set every time
+		_bagOfColors = new URandom.ShuffleBagCollection<int>( NUM_PRIZES_IN_SET );
+        for (int i = 0; i < NUM_PRIZES_IN_SET; i++)//these *must* be set every time
             _bagOfColors.Add(i);
     }
 
