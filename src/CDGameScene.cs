@@ -767,7 +767,6 @@ public class CDGameScene : MonoBehaviour, IPausable
 	{
 		Vector4 spawnRect = _spawnBounds[spawnAreaTypeID];
 		float spawnHeight = _spawnHeights[spawnAreaTypeID];
-		bool isPlaced = false;
 		coin.gameObject.SetActive(false);
 		
 		Vector3 newPos = new Vector3(UnityEngine.Random.Range(spawnRect.x, spawnRect.y), spawnHeight, UnityEngine.Random.Range(spawnRect.z, spawnRect.w));
@@ -780,7 +779,6 @@ public class CDGameScene : MonoBehaviour, IPausable
 	{
 		Vector4 spawnRect = _spawnBounds[spawnAreaTypeID];
 		float spawnHeight = _spawnHeights[spawnAreaTypeID];
-		bool isPlaced = false;
 		coin.gameObject.SetActive(false);
 		
 		Vector3 newPos = new Vector3(UnityEngine.Random.Range(spawnRect.x, spawnRect.y), spawnHeight, UnityEngine.Random.Range(spawnRect.z, spawnRect.w));
@@ -964,14 +962,12 @@ public class CDGameScene : MonoBehaviour, IPausable
 		if(DataPersister.instance==null || DataPersister.instance._data==null) { return; }
 		
 		DataPersister.instance._data.numSessions++;
-		CDGameScene scene = this;
-		DateTime utcNow = System.DateTime.UtcNow;
-		scene._sessionTime = utcNow.Subtract(_sessionStartTime);
+		_sessionTime = System.DateTime.UtcNow.Subtract(_sessionStartTime);
 		
 		CDServer.instance.UploadUserEvent(
-			new TrackingEvent(TrackingEventCategory.session){sub1=TrackingEventSub1.session_complete, val=(float)System.TimeSpan.FromTicks(_sessionTime.Ticks).TotalMinutes,cnt=1}
+			new TrackingEvent(TrackingEventCategory.session){sub1=TrackingEventSub1.session_complete, val=(float)_sessionTime.TotalMinutes,cnt=1}
 		);
-		ConsoleLog.instance.AddMessage("total sessions:"+DataPersister.instance._data.numSessions+"  sessionLength:"+System.TimeSpan.FromTicks(_sessionTime.Ticks).TotalMinutes);
+		ConsoleLog.instance.AddMessage("total sessions:"+DataPersister.instance._data.numSessions+"  sessionLength:"+_sessionTime.TotalMinutes);
 		DataPersister.instance.SaveData(false,true); // save everything
 		CDServer.instance.SaveDataToDisk();
 	}

@@ -70,8 +70,7 @@ public class PrizeDropChance
                 // the second one onward.
                 if (level > 1)
                 {
-                    LevelRequirement req = new LevelRequirement(level);
-                    _prizeDropChanceUpgrade._requirement.Add(req);
+                    _prizeDropChanceUpgrade._requirement.Add(new LevelRequirement(level));
                     
                 }
             }

@@ -34,8 +34,7 @@ public class UpgradeSystem
 
   public void DoUpgradeForType(UpgradeType upgradeType)
   {
-    var upgrade = _upgrades[upgradeType];
-    upgrade.DoUpgrade();
+    _upgrades[upgradeType].DoUpgrade();
   }
 
   public void ReadTuningData(string txt)
