@@ -39,7 +39,7 @@ public class FCScrollBar : MonoBehaviour
     // Thumb length is the visible share of the bar minus a 4-unit margin, e.g. height 200 and
     // content 800 give 200*0.25-4 = 46.
     this._thumbLength = (float) ((double) height * ((double) height / (double) contentLength) - 4.0);
-    this._bg.dimensions = (Vector2) new Vector3(this._bg.dimensions.x, height);
+    this._bg.dimensions = new Vector3(this._bg.dimensions.x, height);
     this._thumb.dimensions = new Vector2(this._bg.dimensions.x - 4f, this._thumbLength);
   }
 
@@ -66,26 +66,26 @@ public class FCScrollBar : MonoBehaviour
   {
     if (!this._visible)
       return;
-    float num;
+    float scrollShare;
     // A refresh share of 1 would divide by zero below, so the thumb stays at the top.
-    if ((double) this._refreshPercent == 1.0)
+    if (this._refreshPercent == 1f)
     {
-      num = 0.0f;
+      scrollShare = 0.0f;
     }
     else
     {
       // Scroll past the refresh share is stretched back to 0..1, e.g. share 0.2 and value 0.6 give
       // 0.4*1.25 = 0.5.
-      num = Mathf.Clamp01(this._scrollableArea.Value - this._refreshPercent);
-      num *= (float) (1.0 / (1.0 - (double) this._refreshPercent));
+      scrollShare = Mathf.Clamp01(this._scrollableArea.Value - this._refreshPercent);
+      scrollShare *= (float) (1.0 / (1.0 - (double) this._refreshPercent));
     }
-    this._thumb.transform.localPosition = new Vector3(0.0f, this._bg.transform.localPosition.y - num * (this._scrollBarLength - this._thumbLength - 4f) - 2f, -3f);
+    this._thumb.transform.localPosition = new Vector3(0.0f, this._bg.transform.localPosition.y - scrollShare * (this._scrollBarLength - this._thumbLength - 4f) - 2f, -3f);
   }
 
   public void UpdatePercent()
   {
-    float num = Mathf.Clamp01(this._scrollableArea.Value - this._refreshPercent);
-    float f = (double) this._refreshPercent == 1.0 ? 0.0f : num * (float) (1.0 / (1.0 - (double) this._refreshPercent));
-    this._thumb.transform.localPosition = new Vector3(0.0f, this._bg.transform.localPosition.y - f * (this._scrollBarLength - this._thumbLength - 4f) - 2f, -3f);
+    float scrolledPastRefresh = Mathf.Clamp01(this._scrollableArea.Value - this._refreshPercent);
+    float scrollShare = this._refreshPercent == 1f ? 0.0f : scrolledPastRefresh * (float) (1.0 / (1.0 - (double) this._refreshPercent));
+    this._thumb.transform.localPosition = new Vector3(0.0f, this._bg.transform.localPosition.y - scrollShare * (this._scrollBarLength - this._thumbLength - 4f) - 2f, -3f);
   }
 }
