@@ -79,13 +79,13 @@ public class FCScrollBar : MonoBehaviour
       scrollShare = Mathf.Clamp01(this._scrollableArea.Value - this._refreshPercent);
       scrollShare *= (float) (1.0 / (1.0 - (double) this._refreshPercent));
     }
-    this._thumb.transform.localPosition = new Vector3(0.0f, this._bg.transform.localPosition.y - scrollShare * (this._scrollBarLength - this._thumbLength - 4f) - 2f, -3f);
+    this._thumb.transform.localPosition = new Vector3(0.0f, this._bg.transform.localPosition.y - scrollShare * (this._scrollBarLength - this._thumbLength - 4f) - THUMB_BUFFER, -3f);
   }
 
   public void UpdatePercent()
   {
     float scrolledPastRefresh = Mathf.Clamp01(this._scrollableArea.Value - this._refreshPercent);
     float scrollShare = this._refreshPercent == 1f ? 0.0f : scrolledPastRefresh * (float) (1.0 / (1.0 - (double) this._refreshPercent));
-    this._thumb.transform.localPosition = new Vector3(0.0f, this._bg.transform.localPosition.y - scrollShare * (this._scrollBarLength - this._thumbLength - 4f) - 2f, -3f);
+    this._thumb.transform.localPosition = new Vector3(0.0f, this._bg.transform.localPosition.y - scrollShare * (this._scrollBarLength - this._thumbLength - 4f) - THUMB_BUFFER, -3f);
   }
 }
