@@ -1067,7 +1067,7 @@ public class MainUi : MonoBehaviour
   void AfterWindowHideTween(TweenEvent te)
   {
     // The first tween parameter is the window given to OnComplete in HideWindowCor.
-    FCWindowBase window = (FCWindowBase)((object[])te.parms)[0];
+    FCWindowBase window = (FCWindowBase)te.parms[0];
     AfterWindowHideTween(window);
   }
 
