@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class GenericVirtualMethod
+public class MessageDecryptor
 {
     /// <summary>
     /// Returns null when decryption yields nothing or the JSON does not parse. Both cases are
