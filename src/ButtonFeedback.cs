@@ -25,12 +25,12 @@ public class ButtonFeedback : MonoBehaviour {
         float delayTime = 0.2f;
 
         // Timeline: the overlay dims to gray over 0.2 s and brightens again from 0.4 s. The text
-        // fades to gray from 0.5 s, then p2 holds for 1.6 s and fades both out.
+        // fades to gray from 0.5 s, then FadeOut holds for 1.6 s and fades both out.
         HOTween.To(_overlay, delayTime, new TweenParms().Prop("color", Color.gray).Ease(EaseType.Linear));
         HOTween.To(_overlay, 0.2f, new TweenParms().Prop("color", buttonFadeInColor).Ease(EaseType.Linear).Delay(delayTime + 0.2f));
-        HOTween.To(_textMesh, 0.2f, new TweenParms().Prop("color", textFadeInColor).Ease(EaseType.Linear).Delay(delayTime + 0.1f + 0.2f).OnUpdate(_textMesh.Commit).OnComplete(p2));
+        HOTween.To(_textMesh, 0.2f, new TweenParms().Prop("color", textFadeInColor).Ease(EaseType.Linear).Delay(delayTime + 0.1f + 0.2f).OnUpdate(_textMesh.Commit).OnComplete(FadeOut));
     }
-    public void p2()
+    public void FadeOut()
     {
         Color fadeOut =  buttonFadeInColor;
         Color fadeOutText =  buttonFadeInColor;
