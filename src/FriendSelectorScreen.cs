@@ -80,27 +80,27 @@ public class FriendSelectorScreen : FCScrollableRefreshableWindow
 		}
 		// Every button stays disabled until challenge data has loaded. After that, a friend is
 		// disabled only when a their-turn challenge with them exists.
-		bool flag = false;
-		List<Challenge> list = null;
-		List<Challenge> list2 = null;
+		bool challengeDataLoaded = false;
+		List<Challenge> yourTurnList = null;
+		List<Challenge> theirTurnList = null;
 		if (ChallengeScreen.instance != null)
 		{
-			list = ChallengeScreen.instance._cachedListYourTurn;
-			list2 = ChallengeScreen.instance._cachedListTheirTurn;
-			flag = ChallengeScreen.instance._challengeDataLoaded;
+			yourTurnList = ChallengeScreen.instance._cachedListYourTurn;
+			theirTurnList = ChallengeScreen.instance._cachedListTheirTurn;
+			challengeDataLoaded = ChallengeScreen.instance._challengeDataLoaded;
 		}
-		foreach (FriendSelectorScreenItem current in this._friendItemList)
+		foreach (FriendSelectorScreenItem item in this._friendItemList)
 		{
-			if (flag)
+			if (challengeDataLoaded)
 			{
-				current.SetButtonEnabled(true);
-				if (list2 != null)
+				item.SetButtonEnabled(true);
+				if (theirTurnList != null)
 				{
-					for (int i = 0; i < list2.Count; i++)
+					for (int i = 0; i < theirTurnList.Count; i++)
 					{
-						if (list2[i].otherSnId == current._friend.id)
+						if (theirTurnList[i].otherSnId == item._friend.id)
 						{
-							current.SetButtonEnabled(false);
+							item.SetButtonEnabled(false);
 							break;
 						}
 					}
@@ -108,7 +108,7 @@ public class FriendSelectorScreen : FCScrollableRefreshableWindow
 			}
 			else
 			{
-				current.SetButtonEnabled(false);
+				item.SetButtonEnabled(false);
 			}
 		}
 	}
