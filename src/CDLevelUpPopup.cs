@@ -86,7 +86,7 @@ public class CDLevelUpPopup : MonoBehaviour {
 		_friendItemList = new List<FriendCheckboxListItem>(n);
 		// Placeholder rows pad the list to at least 3 rows. With 1 friend, 2 "Get Friend" rows are
 		// added; with 3 or more, nrem is zero or negative and none are added.
-		int i_recv_slot = 3;
+		int minRows = 3;
 
 		for(int i = 0; i < n; i++)
 		{
@@ -103,7 +103,7 @@ public class CDLevelUpPopup : MonoBehaviour {
 			_friendItemList.Add(fr);
 		}
 		
-		int nrem = i_recv_slot - n;
+		int nrem = minRows - n;
 
 		for (int i = 0; i < nrem; i++)
 		{

@@ -297,7 +297,7 @@ public class CDSaveThePrizeSlideout : MonoBehaviour {
 		FriendCheckboxListItem fr;
 
 		_friendItemList = new List<FriendCheckboxListItem>(n);
-		int i_recv_slot = 3;
+		int minRows = 3;
 		for(int i = 0; i < n; i++)
 		{
 			fr = GameObject.Instantiate(_friendCheckboxListItem) as FriendCheckboxListItem;
@@ -310,7 +310,7 @@ public class CDSaveThePrizeSlideout : MonoBehaviour {
 			_friendItemList.Add(fr);
 		}
 		
-		int nrem = i_recv_slot - n;
+		int nrem = minRows - n;
 		for (int i = 0; i < nrem; i++)
 		{
 			fr = GameObject.Instantiate(_friendCheckboxListItem) as FriendCheckboxListItem;
