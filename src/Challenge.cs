@@ -110,8 +110,7 @@ public class Challenge : ValidatingMessage {
 	{
 		try
 		{
-			Challenge c = JsonReader.Deserialize<Challenge>(json);
-			return c;
+			return JsonReader.Deserialize<Challenge>(json);
 		}
 		catch(Exception e)
 		{
@@ -125,8 +124,7 @@ public class Challenge : ValidatingMessage {
 	{
 		try
 		{
-			Challenge[] c = JsonReader.Deserialize<Challenge[]>(json);
-			return c;
+			return JsonReader.Deserialize<Challenge[]>(json);
 		}
 		catch(Exception e)
 		{

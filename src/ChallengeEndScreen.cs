@@ -203,8 +203,7 @@ public class ChallengeEndScreen : FCWindowBase
 
 		if(!challenge.IsFirstPlayer())
 		{
-			ChallengeResult result = challenge.GetResult();
-			switch(result)
+			switch(challenge.GetResult())
 			{
 			case ChallengeResult.Won:
 				_title.text = "You won!";

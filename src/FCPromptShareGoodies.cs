@@ -116,7 +116,7 @@ public class FCPromptShareGoodies : FCWindowBase
     {
       foreach(var friend in Tango.instance._friends)
       {
-        var success = Tango.instance.SendFreeGift(friend.id, msg, _type);
+        Tango.instance.SendFreeGift(friend.id, msg, _type);
         // tracking
         CDServer.instance.UploadUserEvent(new TrackingEvent(TrackingEventCategory.channel) { sub1 = TrackingEventSub1.tango, sub2 = TrackingEventSub2.gift, sub3 = _type, sub6 = "send", 
           cnt = 1f, target_snId = friend.id });
