@@ -192,7 +192,7 @@ public class CDTutorialPopup : MonoBehaviour {
 	public void RestoreData(PersistedData data){
 		if (data.tutorialPopupData != null)
 		{
-			_checks = (bool[])data.tutorialPopupData;
+			_checks = data.tutorialPopupData;
 		}
 		else
 		{
