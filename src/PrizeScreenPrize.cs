@@ -68,11 +68,11 @@ public class PrizeScreenPrize : MonoBehaviour
     public void SetPrizeSet(PrizeSet prizeSet)
     {
         _prizeSet = prizeSet;
-        _prizeList = new Prize[4];
+        _prizeList = new Prize[PrizeCollectionManager.NUM_PRIZES_IN_SET];
 
         int layer = LayerMask.NameToLayer("UiPrizes");
 
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < PrizeCollectionManager.NUM_PRIZES_IN_SET; i++)
         {
             GameObject obj = new GameObject("prize " + i);
             obj.transform.parent = _prizeModels;
