@@ -546,7 +546,7 @@ public class CDServer : MonoBehaviour
             pd.guid = "no-guid-yet-" + SystemInfo.deviceUniqueIdentifier;
         pd.log = msg;
         ConsoleLog.instance.AddMessage(pd.log, true);
-        pd.gameVersion = "1.28".ToString();
+        pd.gameVersion = DataPersister.STRING_VERSION;
         pd.isError = (isError) ? "1" : "0";
 
         //upload

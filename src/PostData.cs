@@ -115,8 +115,7 @@ public class PostData : ValidatingMessage
         if( !string.IsNullOrEmpty( DataPersister.instance._TangoUserId ) )
             snId = DataPersister.instance._TangoUserId;
 
-        int cgv = 6;
-        gameVersion = cgv.ToString();
+        gameVersion = DataPersister.GAME_VERSION.ToString();
     }
 
 

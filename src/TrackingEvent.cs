@@ -46,7 +46,7 @@ public class TrackingEvent
 	{
 		createdDate = DateTime.UtcNow;
 		platform = HelperMethods.OperatingSystem;
-		version_number = 6;
+		version_number = DataPersister.GAME_VERSION;
 		is_payer = false;
 		if( DataPersister.instance != null && DataPersister.instance._data != null && DataPersister.instance._data.purchasedSkus != null && DataPersister.instance._data.purchasedSkus.Count > 0 )
 			is_payer = true;
