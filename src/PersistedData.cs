@@ -299,7 +299,7 @@ public class PersistedData : ValidatingMessage
             saveGameModeChallenge = null;
             // Challenge mode restarts with 35 coins, unlike Normal which uses
             // GameModeNormal._startCoinCount.
-            numCoinsModeChallenge = 35;
+            numCoinsModeChallenge = GameModeChallenge._startCoinCount;
             pusherPosModeChallenge = 0f;
             xpAmountModeChallenge = 0f;
             xpLevelModeChallenge = 0;
