@@ -502,7 +502,7 @@ public class CDServer : MonoBehaviour
         //calculate about how long ago he event happened based on the client time and the date of the event.
         //this is due to iOS being free to write on disk after the app dies even when we are told it should).
         System.TimeSpan span = System.DateTime.UtcNow - uEvent.createdDate;
-        uEvent.secondsAgo = (int)Mathf.RoundToInt((float)span.TotalSeconds);
+        uEvent.secondsAgo = Mathf.RoundToInt((float)span.TotalSeconds);
 
         //create our post data
         PostData pd = new PostData();
