@@ -18,8 +18,7 @@ public class EncryptedMessage : ValidatingMessage
 
 	public static string StaticGetDecryptedMessage( string msg )
 	{
-		string dm = SimpleEncryption.Decrypt( msg );
-		return dm;
+		return SimpleEncryption.Decrypt( msg );
 	}
 
 	public static T DecryptMessage<T>( string msg ) where T : class
@@ -30,7 +29,6 @@ public class EncryptedMessage : ValidatingMessage
 		if( !string.IsNullOrEmpty( dm ) )
 		{
 			T t = HelperMethods.ParseJson<T>( dm );
-			t = t as T;
 
 			if( t == null )
 			{
