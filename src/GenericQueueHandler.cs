@@ -115,14 +115,14 @@ public class GenericQueueHandler<T> where T : class
 	}
 	public void LoadFromDisk()
 	{
-		string text = Application.persistentDataPath + "/" + this._qName + ".vir";
-		if (File.Exists(text))
+		string filePath = Application.persistentDataPath + "/" + this._qName + ".vir";
+		if (File.Exists(filePath))
 		{
-			StreamReader streamReader = new StreamReader(text);
-			string value = streamReader.ReadToEnd();
+			StreamReader streamReader = new StreamReader(filePath);
+			string json = streamReader.ReadToEnd();
 			streamReader.Close();
 			// An empty file or a saved null queue loads as an empty queue.
-			if (string.IsNullOrEmpty(value) || value == "null")
+			if (string.IsNullOrEmpty(json) || json == "null")
 			{
 				this._q = new Queue<T>();
 			}
@@ -130,15 +130,15 @@ public class GenericQueueHandler<T> where T : class
 			{
 				// The queue is saved as a JSON array, so it reads back as T[] in head-to-tail
 				// order.
-				T[] array = JsonReader.Deserialize<T[]>(value);
-				if (array == null)
+				T[] savedItems = JsonReader.Deserialize<T[]>(json);
+				if (savedItems == null)
 				{
-					ConsoleLog.instance.AddMessageException("could not parse generic queue handler json: " + value);
+					ConsoleLog.instance.AddMessageException("could not parse generic queue handler json: " + json);
 					this._q = new Queue<T>();
 				}
 				else
 				{
-					this._q = new Queue<T>(array);
+					this._q = new Queue<T>(savedItems);
 					ConsoleLog.instance.AddMessage(string.Concat(new object[]
 					{
 						"loaded a generic queue from disk: ",
