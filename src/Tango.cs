@@ -585,7 +585,7 @@ public class Tango : MonoBehaviour {
 		}
 
 		// The day's parity picks the banner: even days use the first image, odd days the second.
-		int rand = day % 2;
+		int bannerIndex = day % 2;
 
 		string[] imageArr = new string[] {
 			"https://cdn.example/message-banners/Message_Banner_Taunt1.png",
@@ -595,7 +595,7 @@ public class Tango : MonoBehaviour {
 		List<string> to = new List<string>();
 		to.Add(recipientTangoId);
 		string headline = string.Format("Bet you can't beat me in challenge mode!", _me.SafeName);
-		string image = imageArr[rand];
+		string image = imageArr[bannerIndex];
 		string messageBody = "Bet you can't beat me in challenge mode!";
 		string url = string.Format("coinfarmdozer://taunt?id={0}", HelperMethods.Base64Encode(_me.id));
 		string messageTitle = "Tap to accept the challenge!";
