@@ -297,8 +297,7 @@ public class PersistedData : ValidatingMessage
         {
 
             saveGameModeChallenge = null;
-            // Challenge mode restarts with 35 coins, unlike Normal which uses
-            // GameModeNormal._startCoinCount.
+            // Challenge mode restarts with its own start count (35 coins), not Normal's.
             numCoinsModeChallenge = GameModeChallenge._startCoinCount;
             pusherPosModeChallenge = 0f;
             xpAmountModeChallenge = 0f;
