@@ -231,12 +231,12 @@ public class FCScrollableRefreshableWindow : FCWindowBase
             _bg.dimensions = new Vector2(width, newSize);
 
             // The collider and the visible length are the new height minus both margins.
-            Vector3 newMonsterListSize = new Vector3(400.0f, newSize - TOP_BUFFER - BOTTOM_BUFFER, 1.0f);
-            Vector3 newMonsterListCenter = new Vector3(-80.0f, -0.5f * newMonsterListSize.y, -100.0f);
-            Bounds newMonsterListBounds = new Bounds(newMonsterListCenter, newMonsterListSize);
+            Vector3 newListSize = new Vector3(400.0f, newSize - TOP_BUFFER - BOTTOM_BUFFER, 1.0f);
+            Vector3 newListCenter = new Vector3(-80.0f, -0.5f * newListSize.y, -100.0f);
+            Bounds newListBounds = new Bounds(newListCenter, newListSize);
 
-            _listCollider.center = newMonsterListCenter;
-            _listCollider.size = newMonsterListSize;
+            _listCollider.center = newListCenter;
+            _listCollider.size = newListSize;
 
             _bottomMask.transform.localPosition = new Vector3(0.0f, -newSize + BOTTOM_BUFFER + TOP_BUFFER, 0.0f);
 
