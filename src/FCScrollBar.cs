@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 public class FCScrollBar : MonoBehaviour
@@ -16,13 +15,13 @@ public class FCScrollBar : MonoBehaviour
 
   public void OnEnable()
   {
-    this._scrollableArea.OnScroll += new Action<tk2dUIScrollableArea>(this.ScrollBarMove);
+    this._scrollableArea.OnScroll += this.ScrollBarMove;
   }
 
   public void OnDisable()
   {
     // Removal works with a new delegate because delegates match by target and method.
-    this._scrollableArea.OnScroll -= new Action<tk2dUIScrollableArea>(this.ScrollBarMove);
+    this._scrollableArea.OnScroll -= this.ScrollBarMove;
   }
 
   public void setHeight(float newHeight)
