@@ -55,26 +55,12 @@ public class GenericQueueHandler<T> where T : class
 	}
 	public void QItemProcessed(bool success, T queueItem)
 	{
-		ConsoleLog.instance.AddMessage(string.Concat(new object[]
-		{
-			"GenericQueueHandler: processed item. status(",
-			success,
-			") item(",
-			queueItem.ToString(),
-			")"
-		}), false);
+		ConsoleLog.instance.AddMessage("GenericQueueHandler: processed item. status(" + success + ") item(" + queueItem.ToString() + ")", false);
 		if (success)
 		{
 			if (this._q.Peek() != queueItem)
 			{
-				ConsoleLog.instance.AddMessageException(string.Concat(new object[]
-				{
-					"GenericQueueHandler: trying to mark an item as processed that isn't our current item. processedItem(",
-					queueItem.ToString(),
-					") currentItem(",
-					this._currentItem,
-					")"
-				}));
+				ConsoleLog.instance.AddMessageException("GenericQueueHandler: trying to mark an item as processed that isn't our current item. processedItem(" + queueItem.ToString() + ") currentItem(" + this._currentItem + ")");
 			}
 			this._q.Dequeue();
 			this._qIsRunning = false;
@@ -139,14 +125,7 @@ public class GenericQueueHandler<T> where T : class
 				else
 				{
 					this._q = new Queue<T>(savedItems);
-					ConsoleLog.instance.AddMessage(string.Concat(new object[]
-					{
-						"loaded a generic queue from disk: ",
-						this._qName,
-						", ",
-						this._q.Count,
-						" items."
-					}), false);
+					ConsoleLog.instance.AddMessage("loaded a generic queue from disk: " + this._qName + ", " + this._q.Count + " items.", false);
 				}
 			}
 		}
